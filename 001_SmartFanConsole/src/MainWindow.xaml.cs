@@ -25,7 +25,6 @@ using Norrano.FanHub.Devices;
 using Norrano.FanHub.Configuration;
 using Norrano.FanHub.HumanInterfaceDevices;
 
-using Norrano.Command;
 using Norrano.Metro.SmartFan;
 
 using Norrano.EnvironmentControl.Common;

@@ -2,6 +2,7 @@ using Norrano.Metro.SmartFan;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using SmartFanConsole.MetroDialog.FanHub;
+using Norrano.EnvironmentControl.Common;
 using Norrano.FanHub.Devices;
 using System;
 using System.ComponentModel;
@@ -28,7 +29,7 @@ namespace SmartFanConsole.MetroDialog
 		/// Defaults to Mono, which Loaded treats as unsupported, so a dialog shown without a
 		/// successful InitializeConfig reports NotSupportedException instead of starting work.
 		/// </summary>
-		public static readonly DependencyProperty DeviceTypeProperty = DependencyProperty.Register("DeviceType", typeof(ProductDeviceTypes), typeof(FanAdjacentSpeedDialog), new UIPropertyMetadata(ProductDeviceTypes.Mono));
+		public static readonly DependencyProperty DeviceTypeProperty = DependencyProperty.Register("DeviceType", typeof(ProductDeviceTypes), typeof(FanAdjacentSpeedDialog), new UIPropertyMetadata(ProductDeviceTypes.None));
 
 		public static readonly DependencyProperty IsCancelProperty = DependencyProperty.Register("IsCancel", typeof(bool), typeof(FanAdjacentSpeedDialog), new UIPropertyMetadata(false));
 
@@ -99,7 +100,7 @@ namespace SmartFanConsole.MetroDialog
 			bool result = false;
 			switch (targetProductDeviceType)
 			{
-			case ProductDeviceTypes.CoolingDeviceFanHub:
+			case ProductDeviceTypes.FanHub:
 				this.DeviceType = targetProductDeviceType;
 				this.m_fanControlHubManager = targetFanControlHubManager;
 				// The existing instance is reused and its fields are overwritten, so the caller's
@@ -114,13 +115,13 @@ namespace SmartFanConsole.MetroDialog
 				result = true;
 				break;
 			case ProductDeviceTypes.SensorHub:
-				this.DeviceType = ProductDeviceTypes.Mono;
+				this.DeviceType = ProductDeviceTypes.None;
 				break;
 			case ProductDeviceTypes.WirelessCooler:
-				this.DeviceType = ProductDeviceTypes.Mono;
+				this.DeviceType = ProductDeviceTypes.None;
 				break;
 			default:
-				this.DeviceType = ProductDeviceTypes.Mono;
+				this.DeviceType = ProductDeviceTypes.None;
 				break;
 			}
 			return result;
@@ -143,7 +144,7 @@ namespace SmartFanConsole.MetroDialog
 		private void FanAdjacentSpeedDialog_Loaded(object sender, RoutedEventArgs e)
 		{
 			ProductDeviceTypes deviceType = this.DeviceType;
-			if (deviceType == ProductDeviceTypes.CoolingDeviceFanHub)
+			if (deviceType == ProductDeviceTypes.FanHub)
 			{
 				// The null worker check stops a second run if Loaded fires again, for example when
 				// the dialog is re-shown; a null hub manager starts nothing and raises no

@@ -2,6 +2,7 @@ using Norrano.Metro.SmartFan;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using SmartFanConsole.MetroDialog.FanHub;
+using Norrano.EnvironmentControl.Common;
 using Norrano.FanHub.Devices;
 using System;
 using System.ComponentModel;
@@ -18,7 +19,7 @@ namespace SmartFanConsole.MetroDialog
 	{
 		public static readonly RoutedEvent OperationCompletedEvent = EventManager.RegisterRoutedEvent("OperationCompleted", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(FanCalibrationDialog));
 
-		public static readonly DependencyProperty DeviceTypeProperty = DependencyProperty.Register("DeviceType", typeof(ProductDeviceTypes), typeof(FanCalibrationDialog), new UIPropertyMetadata(ProductDeviceTypes.Mono));
+		public static readonly DependencyProperty DeviceTypeProperty = DependencyProperty.Register("DeviceType", typeof(ProductDeviceTypes), typeof(FanCalibrationDialog), new UIPropertyMetadata(ProductDeviceTypes.None));
 
 		public static readonly DependencyProperty IsCancelProperty = DependencyProperty.Register("IsCancel", typeof(bool), typeof(FanCalibrationDialog), new UIPropertyMetadata(false));
 
@@ -91,20 +92,20 @@ namespace SmartFanConsole.MetroDialog
 			bool result = false;
 			switch (targetProductDeviceType)
 			{
-			case ProductDeviceTypes.CoolingDeviceFanHub:
+			case ProductDeviceTypes.FanHub:
 				this.DeviceType = targetProductDeviceType;
 				this.DeviceSequenceID = targetDeviceSequenceID;
 				this.m_fanControlHubManager = targetFanControlHubManager;
 				result = true;
 				break;
 			case ProductDeviceTypes.SensorHub:
-				this.DeviceType = ProductDeviceTypes.Mono;
+				this.DeviceType = ProductDeviceTypes.None;
 				break;
 			case ProductDeviceTypes.WirelessCooler:
-				this.DeviceType = ProductDeviceTypes.Mono;
+				this.DeviceType = ProductDeviceTypes.None;
 				break;
 			default:
-				this.DeviceType = ProductDeviceTypes.Mono;
+				this.DeviceType = ProductDeviceTypes.None;
 				break;
 			}
 			return result;
@@ -138,7 +139,7 @@ namespace SmartFanConsole.MetroDialog
 		private void FanCalibrationDialog_Loaded(object sender, RoutedEventArgs e)
 		{
 			ProductDeviceTypes deviceType = this.DeviceType;
-			if (deviceType == ProductDeviceTypes.CoolingDeviceFanHub)
+			if (deviceType == ProductDeviceTypes.FanHub)
 			{
 				// A second Loaded while the worker is running does not start another calibration;
 				// a null hub manager starts nothing and never raises completion.

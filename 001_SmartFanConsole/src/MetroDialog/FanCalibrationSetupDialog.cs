@@ -3,6 +3,7 @@ using Norrano.Metro.SmartFan.CoolingDevice.Fan;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using SmartFanConsole.MetroDialog.FanHub;
+using Norrano.EnvironmentControl.Common;
 using Norrano.FanHub.Devices;
 using System;
 using System.ComponentModel;
@@ -19,7 +20,7 @@ namespace SmartFanConsole.MetroDialog
 	{
 		public static readonly RoutedEvent OperationCompletedEvent = EventManager.RegisterRoutedEvent("OperationCompleted", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(FanCalibrationSetupDialog));
 
-		public static readonly DependencyProperty DeviceTypeProperty = DependencyProperty.Register("DeviceType", typeof(ProductDeviceTypes), typeof(FanCalibrationSetupDialog), new UIPropertyMetadata(ProductDeviceTypes.Mono));
+		public static readonly DependencyProperty DeviceTypeProperty = DependencyProperty.Register("DeviceType", typeof(ProductDeviceTypes), typeof(FanCalibrationSetupDialog), new UIPropertyMetadata(ProductDeviceTypes.None));
 
 		public static readonly DependencyProperty IsCancelProperty = DependencyProperty.Register("IsCancel", typeof(bool), typeof(FanCalibrationSetupDialog), new UIPropertyMetadata(false));
 
@@ -90,20 +91,20 @@ namespace SmartFanConsole.MetroDialog
 			bool result = false;
 			switch (targetProductDeviceType)
 			{
-			case ProductDeviceTypes.CoolingDeviceFanHub:
+			case ProductDeviceTypes.FanHub:
 				this.DeviceType = targetProductDeviceType;
 				this.DeviceSequenceID = targetDeviceSequenceID;
 				this.m_fanControlHubManager = targetFanControlHubManager;
 				result = true;
 				break;
 			case ProductDeviceTypes.SensorHub:
-				this.DeviceType = ProductDeviceTypes.Mono;
+				this.DeviceType = ProductDeviceTypes.None;
 				break;
 			case ProductDeviceTypes.WirelessCooler:
-				this.DeviceType = ProductDeviceTypes.Mono;
+				this.DeviceType = ProductDeviceTypes.None;
 				break;
 			default:
-				this.DeviceType = ProductDeviceTypes.Mono;
+				this.DeviceType = ProductDeviceTypes.None;
 				break;
 			}
 			return result;
@@ -132,7 +133,7 @@ namespace SmartFanConsole.MetroDialog
 		private void FanCalibrationSetupDialog_Loaded(object sender, RoutedEventArgs e)
 		{
 			ProductDeviceTypes deviceType = this.DeviceType;
-			if (deviceType == ProductDeviceTypes.CoolingDeviceFanHub)
+			if (deviceType == ProductDeviceTypes.FanHub)
 			{
 				if (this.m_fanControlHubManager != null && this.m_backgroundWorker == null)
 				{
@@ -174,7 +175,7 @@ namespace SmartFanConsole.MetroDialog
 			// worker and could no longer stop anything.
 			this.cancelButton.IsEnabled = false;
 			ProductDeviceTypes deviceType = this.DeviceType;
-			if (deviceType == ProductDeviceTypes.CoolingDeviceFanHub)
+			if (deviceType == ProductDeviceTypes.FanHub)
 			{
 				if (this.m_fanControlHubManager != null)
 				{

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 
 
 using Norrano.Metro.SmartFan;
+using Norrano.EnvironmentControl.Common;
 using Norrano.FanHub.Devices;
 using SmartFanConsole.MetroDialog.FanHub;
 
@@ -67,7 +68,7 @@ namespace SmartFanConsole.MetroDialog
             protected set { SetValue(DeviceTypeProperty, value); }
         }
         public static readonly DependencyProperty DeviceTypeProperty =
-            DependencyProperty.Register("DeviceType", typeof(ProductDeviceTypes), typeof(FanFixedPwmDialog), new UIPropertyMetadata(ProductDeviceTypes.Unknow));
+            DependencyProperty.Register("DeviceType", typeof(ProductDeviceTypes), typeof(FanFixedPwmDialog), new UIPropertyMetadata(ProductDeviceTypes.None));
 
         public bool InitializeConfig(ProductDeviceTypes targetProductDeviceType, IFanControlHubBase targetFanControlHubManager, FanHubFixedPwm newSetupParameter)
         {
@@ -75,7 +76,7 @@ namespace SmartFanConsole.MetroDialog
 
             switch (targetProductDeviceType)
             {
-                case ProductDeviceTypes.C_FHUB:
+                case ProductDeviceTypes.FanHub:
                     {
                         DeviceType = targetProductDeviceType;
                         m_fanControlHubManager = targetFanControlHubManager;
@@ -94,7 +95,7 @@ namespace SmartFanConsole.MetroDialog
                     }
                     break;
                 default:
-                    DeviceType = ProductDeviceTypes.Unknow;
+                    DeviceType = ProductDeviceTypes.None;
                     break;
             }
 
@@ -141,7 +142,7 @@ namespace SmartFanConsole.MetroDialog
         {
             switch (DeviceType)
             {
-                case ProductDeviceTypes.C_FHUB:
+                case ProductDeviceTypes.FanHub:
                     {
                         if ((null != m_fanControlHubManager) && (null == m_backgroundWorker))
                         {

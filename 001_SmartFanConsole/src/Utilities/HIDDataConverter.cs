@@ -119,7 +119,7 @@ namespace SmartFanConsole.Utilities
         }
 
         // 特定 Hardware monitor fan
-        public static void To(List<HIDHardwareMonitorData> sourceDatas, HIDSensorTypes destinatioSensorType, ref List<UserControlData> destinationData)
+        public static void To(List<HIDHardwareMonitorData> sourceDatas, SensorTypes destinatioSensorType, ref List<UserControlData> destinationData)
         {
             // A null destination is returned untouched. A non-null one is always emptied, even
             // when no reading matches the requested type.
@@ -145,10 +145,10 @@ namespace SmartFanConsole.Utilities
                     newUserControlData.Value = tempSource.Value;
                     switch (tempSource.Type)
                     {
-                        case HIDSensorTypes.Temperature:
+                        case SensorTypes.Temperature:
                             newUserControlData.Index = Norrano.FanHub.Devices.TemperatureInputIndexConverter.UuidToTemperatureInputIndex((int)tempSource.DeviceUUID);
                             break;
-                        case HIDSensorTypes.Fan:
+                        case SensorTypes.Fan:
                             newUserControlData.Index = FanIndexConverter.UuidToFanIndex((int)tempSource.DeviceUUID);
                             break;
                     }

@@ -16,6 +16,7 @@ using Norrano.Metro.SmartFan.Controls;
 using Norrano.Metro.SmartFan.Controls.Fan;
 using Norrano.Metro.SmartFan.CoolingDevice.Fan;
 using Norrano.Xml;
+using Norrano.HardwareMonitor.Hardware;
 using Norrano.HardwareMonitor.Mediator.Hardware;
 using Norrano.HardwareMonitor.Mediator.Hardware.GraphicsCard;
 using Norrano.HardwareMonitor.Mediator.Hardware.Mainboard;
@@ -322,14 +323,14 @@ namespace SmartFanConsole.Features.FanHub
             // the smart curve. The new temperature input travels with it.
             switch (newSmartFanMultiCurveConfig.Mode)
             {
-                case FanConfigMode.FixedPwm:
+                case FanConfigMode.FixedMode:
                     bSuccess = HIDDataConverter.To(
                         newSmartFanMultiCurveConfig.FixedModeConfig,
                         newSmartFanMultiCurveConfig.TemperatureInputSelection,
                         ref newFanControlConfig);
                     break;
                 case FanConfigMode.Disable:
-                case FanConfigMode.SmartFan:
+                case FanConfigMode.SmartMode:
                 default:
                     bSuccess = HIDDataConverter.To(
                         newSmartFanMultiCurveConfig.SmartModeConfig,
@@ -459,11 +460,11 @@ namespace SmartFanConsole.Features.FanHub
                 // smart curve for Disable.
                 switch (currentSmartFanMultiCurveConfig.Mode)
                 {
-                    case FanConfigMode.FixedPwm:
+                    case FanConfigMode.FixedMode:
                         this.ucSmartFanProductViewAdvancedPanel.SettingMode = FanSettingModes.Fixed;
                         break;
                     case FanConfigMode.Disable:
-                    case FanConfigMode.SmartFan:
+                    case FanConfigMode.SmartMode:
                     default:
                         this.ucSmartFanProductViewAdvancedPanel.SettingMode = FanSettingModes.Smart;
                         break;
@@ -1380,12 +1381,12 @@ namespace SmartFanConsole.Features.FanHub
                 return;
             }
 
-            HIDDataConverter.To(newHardwareMonitorDatas, HIDSensorTypes.FanTach, ref pCurrentFanDatas);
+            HIDDataConverter.To(newHardwareMonitorDatas, SensorTypes.Fan, ref pCurrentFanDatas);
 
             #region Handle For Temperature
             tmpHwmDatas = new List<UserControlData>();
 
-            HIDDataConverter.To(newHardwareMonitorDatas, HIDSensorTypes.Thermal, ref tmpHwmDatas);
+            HIDDataConverter.To(newHardwareMonitorDatas, SensorTypes.Temperature, ref tmpHwmDatas);
 
             // This call clears the output list first, so it must run before the hub and graphics
             // entries are appended. The final order is motherboard, hub, then graphics card. A
@@ -1428,8 +1429,8 @@ namespace SmartFanConsole.Features.FanHub
                 return;
             }
 
-            HIDDataConverter.To(newHardwareMonitorDatas, HIDSensorTypes.FanTach, ref pCurrentFanDatas);
-            HIDDataConverter.To(newHardwareMonitorDatas, HIDSensorTypes.Thermal, ref pCurrentTemperatureInputDatas);
+            HIDDataConverter.To(newHardwareMonitorDatas, SensorTypes.Fan, ref pCurrentFanDatas);
+            HIDDataConverter.To(newHardwareMonitorDatas, SensorTypes.Temperature, ref pCurrentTemperatureInputDatas);
         }
 
         private bool SetupFanControl(List<SmartFanMultiCurveConfig> sourceSmartFanMultiCurveConfigs)
@@ -1452,14 +1453,14 @@ namespace SmartFanConsole.Features.FanHub
             {
                 switch (sourceSmartFanMultiCurveConfigs[index].Mode)
                 {
-                    case FanConfigMode.FixedPwm:
+                    case FanConfigMode.FixedMode:
                         bSuccess = SetupFanControl(
                             index,
                             sourceSmartFanMultiCurveConfigs[index].FixedModeConfig,
                             sourceSmartFanMultiCurveConfigs[index].TemperatureInputSelection);
                         break;
                     case FanConfigMode.Disable:
-                    case FanConfigMode.SmartFan:
+                    case FanConfigMode.SmartMode:
                     default:
                         bSuccess = SetupFanControl(
                             index,
@@ -1834,7 +1835,7 @@ namespace SmartFanConsole.Features.FanHub
 
                 // The stored record is read first so its FixedModeConfig is kept. Only the mode,
                 // the input and the smart curve are replaced.
-                oldSmartFanMultiCurveConfig.Mode = FanConfigMode.SmartFan;
+                oldSmartFanMultiCurveConfig.Mode = FanConfigMode.SmartMode;
                 oldSmartFanMultiCurveConfig.TemperatureInputSelection = temperatureInIndex;
                 // A clone is stored so later edits to the caller's object do not reach the saved
                 // profile.
@@ -2418,7 +2419,7 @@ namespace SmartFanConsole.Features.FanHub
                 return;
             }
 
-            HIDDataConverter.To(newHardwareMonitorDatas, SensorTypes.Thermal, ref pCurrentTemperatureInputDatas);
+            HIDDataConverter.To(newHardwareMonitorDatas, SensorTypes.Temperature, ref pCurrentTemperatureInputDatas);
         }
 
         /// <summary>
@@ -2498,7 +2499,7 @@ namespace SmartFanConsole.Features.FanHub
             fanHwmDatas = new List<UserControlData>();
             tmpHwmDatas = new List<UserControlData>();
 
-            HIDDataConverter.To(e.NewData, SensorTypes.Thermal, ref tmpHwmDatas);
+            HIDDataConverter.To(e.NewData, SensorTypes.Temperature, ref tmpHwmDatas);
 
             // DataAvailable is not assumed to arrive on the UI thread, so the panel update is
             // marshalled through the dispatcher. The fan list is always empty here, so only
@@ -2541,7 +2542,7 @@ namespace SmartFanConsole.Features.FanHub
                 return;
             }
 
-            HIDDataConverter.To(newHardwareMonitorDatas, SensorTypes.Thermal, ref pCurrentTemperatureInputDatas);
+            HIDDataConverter.To(newHardwareMonitorDatas, SensorTypes.Temperature, ref pCurrentTemperatureInputDatas);
         }
 
         /// <summary>
@@ -2616,7 +2617,7 @@ namespace SmartFanConsole.Features.FanHub
             fanHwmDatas = new List<UserControlData>();
             tmpHwmDatas = new List<UserControlData>();
 
-            HIDDataConverter.To(e.NewData, SensorTypes.Thermal, ref tmpHwmDatas);
+            HIDDataConverter.To(e.NewData, SensorTypes.Temperature, ref tmpHwmDatas);
 
             // This is the same dispatcher hand-off as for the motherboard. Fan data stays empty
             // and only graphics-card temperatures are passed.

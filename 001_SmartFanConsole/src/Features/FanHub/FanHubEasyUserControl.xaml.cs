@@ -11,7 +11,6 @@ using Norrano.FanHub.Configuration;
 using Norrano.FanHub.Devices;
 using Norrano.FanHub.HumanInterfaceDevices;
 using Norrano.Metro.SmartFan.CoolingDevice.Fan;
-using MetroModernUIWPFApplication.Managers;
 using SmartFanConsole.Utilities;
 
 
@@ -349,7 +348,7 @@ namespace SmartFanConsole.Features.FanHub
 
                     newFanHubProfileRegisterCurrent.Read(nFanIndex, ref newSmartFanMultiCurveConfig);
 
-                    newSmartFanMultiCurveConfig.Mode = FanConfigMode.SmartModeEnable;
+                    newSmartFanMultiCurveConfig.Mode = FanConfigMode.SmartMode;
                     // A separate clone per fan, so the fans never share one curve object.
                     newSmartFanMultiCurveConfig.SmartModeConfig = (SmartFanControlConfig)fanSmartModeConfigBase.Clone();
 

@@ -227,7 +227,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
             // Sensors are matched by title, and titles are 1-based. For example, control index 0
             // is looked up as "Fan 1".
             RetrieveFanControlTitle(fanControlIndex, out fanControlTitle);
-            fanSpeedIndex = FindData.IndexOf(hardwareMonitoredDatas, HIDSensorTypes.Fan, fanControlTitle);
+            fanSpeedIndex = FindData.IndexOf(hardwareMonitoredDatas, SensorTypes.Fan, fanControlTitle);
             if (fanSpeedIndex < 0) return bIsSucceed;
 
             pTargetFanSpeed = hardwareMonitoredDatas[fanSpeedIndex].Value;
@@ -406,7 +406,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
                 pFanConfigOut.Read(fanControlIndex, ref fanMultiCurveProfile);
 
                 // Change fan mode to be RPM FIXED mode
-                fanMultiCurveProfile.Mode = FanConfigMode.RpmFixedMode;
+                fanMultiCurveProfile.Mode = FanConfigMode.FixedMode;
 
                 // Convert the duty cycle percentage to a PWM value between 0 and 255
                 dutyCyclePercetage = upperPwmPercetage;

@@ -209,14 +209,14 @@ namespace SmartFanConsole.MetroDialog.FanHub
                         {
                             SmartFanMultiCurveConfig pSmartFan_ProfileConfig = new SmartFanMultiCurveConfig();
                             pFanConfigTest.Read(nControlIndex, ref pSmartFan_ProfileConfig);
-                            if (pSmartFan_ProfileConfig.Mode == FanConfigMode.RpmFixedMode)
+                            if (pSmartFan_ProfileConfig.Mode == FanConfigMode.FixedMode)
                             {
-                                pSmartFan_ProfileConfig.Mode = FanConfigMode.LinearMode;
+                                pSmartFan_ProfileConfig.Mode = FanConfigMode.SmartMode;
                                 pFanConfigTest.Write(nControlIndex, pSmartFan_ProfileConfig);
                             }
 
                             // Delete the dat file to prevent from being loaded accidentally.
-                            pFanConfigTest.Delete(nControlIndex);
+                            fanSpeedDatRegister.Delete(nControlIndex);
                             continue;
                         }
 
@@ -282,7 +282,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
             this.m_fanControlHubManager.GetHardwareMonitor(ref currentHardwareMonitoredDatas);
             foreach (HIDHardwareMonitorData targetData in currentHardwareMonitoredDatas)
             {
-                if (targetData.Type == HIDSensorTypes.Fan)
+                if (targetData.Type == SensorTypes.Fan)
                 {
                     pCurrentFanSpeedValues.Add(targetData.Value);
                 }

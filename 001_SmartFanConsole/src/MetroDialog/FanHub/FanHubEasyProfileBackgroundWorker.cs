@@ -244,7 +244,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
                 tmpMultiCurveConfig = new SmartFanMultiCurveConfig();
                 _fanHubProfileRegister.Read(fanControlIndex, ref tmpMultiCurveConfig);
 
-                tmpMultiCurveConfig.Mode = Norrano.EnvironmentControl.Common.CoolingDevice.Fan.FanConfigMode.FIXED_DUTY;
+                tmpMultiCurveConfig.Mode = Norrano.EnvironmentControl.Common.CoolingDevice.Fan.FanConfigMode.FixedMode;
 
                 _tmpValue = upperPwmPercetage;
                 float _tmpFixedPwmLevel = SmartFanDutyCycleConverter.ToPwm((int)FanHubObsplote.Attributes.PwmResolution - 1, _tmpValue);

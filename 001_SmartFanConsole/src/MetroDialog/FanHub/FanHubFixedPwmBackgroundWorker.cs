@@ -6,6 +6,7 @@ using Norrano.FanHub.Devices;
 using Norrano.FanHub.Configuration;
 using Norrano.FanHub.HumanInterfaceDevices;
 using Norrano.EnvironmentControl.Common.CoolingDevice.Fan;
+using Norrano.EnvironmentControl.Common.HardwareMonitor;
 
 namespace SmartFanConsole.MetroDialog.FanHub
 {
@@ -128,7 +129,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
                 return retValue;
 
             RetrieveFanControlTitle(fanControlIndex, out pTargetTitle);
-            ptargetIndex = FindData.IndexOf(hardwareMonitoredDatas, HIDSensorTypes.Fan, pTargetTitle);
+            ptargetIndex = FindData.IndexOf(hardwareMonitoredDatas, SensorTypes.Fan, pTargetTitle);
             if (ptargetIndex < 0)
                 return retValue;
 

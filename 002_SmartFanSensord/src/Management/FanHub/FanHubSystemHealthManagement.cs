@@ -969,7 +969,7 @@ namespace SmartFanSensord.Management.FanHub
         private bool SendHardwareMonitorRequest()
         {
             bool ret = false;
-            ProductDeviceTypes externalTemperatureInDeviceFlag = ProductDeviceTypes.Nothing;
+            ProductDeviceTypes externalTemperatureInDeviceFlag = ProductDeviceTypes.None;
 
             List<ProductDeviceTypes> externalTemperatureFromDevice = null;
 
@@ -990,7 +990,7 @@ namespace SmartFanSensord.Management.FanHub
 
             // Nothing means every profile uses only built-in sensors, so an active monitoring
             // request is no longer needed.
-            if (externalTemperatureInDeviceFlag == ProductDeviceTypes.Nothing)
+            if (externalTemperatureInDeviceFlag == ProductDeviceTypes.None)
             {
                 if (HardwareMonitorRequestStatus)
                 {
@@ -1052,7 +1052,7 @@ namespace SmartFanSensord.Management.FanHub
                 }
 
                 pFanHubProfileCreator = new FanHubProfileCreator(FanHubDeviceInfoConverter.ProductName, FanHubDeviceInfoConverter.DeviceName, sourceFanHubDeviceInfo, pGroupIndex);
-                ret = pFanHubProfileCreator.Write(SmartFanLevels.Normal);
+                ret = pFanHubProfileCreator.Write(SmartFanLevels.Data);
                 if (!ret)
                 {
                     return ret;
@@ -1093,7 +1093,7 @@ namespace SmartFanSensord.Management.FanHub
         /// </summary>
         private void RetrieveTemperatureInDeviceTypeFromAllDeviceProfile(ref List<ProductDeviceTypes> pCurrentTemperatureInFromDevice)
         {
-            ProductDeviceTypes externalTemperatureInDeviceType = ProductDeviceTypes.Nothing;
+            ProductDeviceTypes externalTemperatureInDeviceType = ProductDeviceTypes.None;
             int size = 0;
             bool isMbUsed = false;
             bool isExtenalUsed = false;
@@ -1136,7 +1136,7 @@ namespace SmartFanSensord.Management.FanHub
                     isExtenalUsed = CheckSmartFanProfile4TemperatureInputSource(pCurrentSmartFanMultiCurveConfigs, ProductDeviceTypes.DigitalIO);
                 }
                 
-                externalTemperatureInDeviceType = ProductDeviceTypes.Nothing;
+                externalTemperatureInDeviceType = ProductDeviceTypes.None;
                 if (isMbUsed || isExtenalUsed)
                 {
                     if (isMbUsed)
@@ -1164,7 +1164,7 @@ namespace SmartFanSensord.Management.FanHub
         {
             bool isMbUsed = false;
             bool isExtenalUsed = false;
-            destinationTemperatureInFromDeviceFlag = ProductDeviceTypes.Nothing;
+            destinationTemperatureInFromDeviceFlag = ProductDeviceTypes.None;
             for (int i = 0; i < sourceTemperatureInFromDevice.Count; i++)
             {
                 if (sourceTemperatureInFromDevice[i].HasFlag(ProductDeviceTypes.Motherboard))
