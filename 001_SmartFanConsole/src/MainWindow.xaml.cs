@@ -1479,12 +1479,13 @@ namespace SmartFanConsole
 
             try
             {
-                // The theme manager is created once, and the colour-change handler is attached
-                // only at creation, so repeated calls do not add handlers.
+                // The theme manager is created once, and the colour- and theme-change handlers
+                // are attached only at creation, so repeated calls do not add handlers.
                 if (m_themeManager == null)
                 {
                     m_themeManager = new GuiSkinInfo();
                     m_themeManager.GuiAccentColorChanged += HandleAccentColorChanged;
+                    m_themeManager.GuiAppThemeChanged += HandleGuiAppThemeChanged;
                 }
 
                 m_themeManager.GetColor(out pAccentColor);

@@ -17,7 +17,8 @@ namespace Norrano.FanHub.Devices
     /// k-th temperature of the hwmon folder. Each fan runs at its PWM override when one is set,
     /// at full speed while the firmware's fan control is off, and else at its curve's PWM for its
     /// selected temperature: one of the hub's inputs, or the external temperature last handed
-    /// to its channel. Its speed is proportional to its PWM.
+    /// to its channel. Its speed is proportional to its PWM; only the first SMARTFAN_HUB_FANS
+    /// channels (default: all) have a fan that turns.
     /// </summary>
     internal class FanControlHub : IFanControlHubBase
     {
@@ -29,6 +30,7 @@ namespace Norrano.FanHub.Devices
         private const int VAL_TEMPERATURE_IN_COUNT = 2;
         private const int VAL_PWM_MAXIMUM = 0xFF;
         private const float VAL_FULL_SPEED_RPM = 2000f;
+        private const string ENV_HUB_FANS = "SMARTFAN_HUB_FANS";
 
         private readonly int m_sequenceIndex;
         private readonly object m_locker = new object();
@@ -219,6 +221,7 @@ namespace Norrano.FanHub.Devices
         {
             float[] temperatures = ReadTemperatureInputs();
             DateTime now = DateTime.Now;
+            int fanCount = 0;
 
             if (datas == null)
             {
@@ -239,6 +242,11 @@ namespace Norrano.FanHub.Devices
                 });
             }
 
+            if (!int.TryParse(Environment.GetEnvironmentVariable(ENV_HUB_FANS), out fanCount))
+            {
+                fanCount = VAL_FAN_CONTROL_COUNT;
+            }
+
             lock (m_locker)
             {
                 for (int i = 0; i < VAL_FAN_CONTROL_COUNT; i++)
@@ -248,7 +256,7 @@ namespace Norrano.FanHub.Devices
                         Type = SensorTypes.Fan,
                         Title = string.Format("Fan {0}", i + 1),
                         DeviceUUID = FanIndexConverter.FanUuidBase + i,
-                        Value = (float)Math.Round(GetPwm(i, temperatures) * VAL_FULL_SPEED_RPM / VAL_PWM_MAXIMUM),
+                        Value = (i < fanCount) ? (float)Math.Round(GetPwm(i, temperatures) * VAL_FULL_SPEED_RPM / VAL_PWM_MAXIMUM) : 0,
                         Unit = "RPM",
                         DetectionTime = now,
                         DisplayItem = true

@@ -63,7 +63,7 @@ namespace Norrano.EnvironmentControl.HardwareMonitor
 
                     datas.Add(new HardwareMonitoredData()
                     {
-                        Type = SensorTypes.CPU,
+                        Type = SensorTypes.Temperature,
                         Title = temperature.Label,
                         DeviceUUID = VAL_CPU_DEVICE_UUID + datas.Count,
                         Value = temperature.Celsius,

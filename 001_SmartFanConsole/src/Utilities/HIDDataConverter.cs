@@ -61,7 +61,8 @@ namespace SmartFanConsole.Utilities
                 // 處理風扇裝置
                 var fanIndex = FanIndexConverter.UuidToFanIndex((int)tempSource.DeviceUUID);
                 // 還未紀錄這個風扇編號
-                if (detachedFanIndexes.Exists(a => a == fanIndex) == false)
+                if (detachedFanIndexes.Exists(a => a == fanIndex) == false &&
+                    destinationData.Exists(a => a.Type == tempSource.Type && FanIndexConverter.UuidToFanIndex((int)a.DeviceUUID) == fanIndex) == false)
                 {
                     // 若目前轉速是 0，則需要另外紀錄
                     if (tempSource.Value <= 0)
@@ -80,9 +81,8 @@ namespace SmartFanConsole.Utilities
                         DisplayItem = tempSource.DisplayItem,
                     });
 
-                    // Once an index is recorded, later readings only reach the lookup below. Note
-                    // that a fan first seen with a non-zero speed is not recorded in the list, so
-                    // its later readings are added again here.
+                    // Once an index is recorded, or the fan is already in the destination, later
+                    // readings only reach the lookup below.
                     continue;
                 }
 

@@ -277,8 +277,8 @@ namespace Norrano.Metro.SmartFan.CoolingDevice.Fan
         }
 
         /// <summary>
-        /// The chosen temperature input's position in the input list. A value beyond the list is
-        /// kept as it is and shows no input.
+        /// The chosen temperature input's selection number (its item's Index). A number no item
+        /// has is kept as it is and shows no input.
         /// </summary>
         public int TemperatureInputIndex
         {
@@ -288,7 +288,7 @@ namespace Norrano.Metro.SmartFan.CoolingDevice.Fan
                 m_temperatureInputIndex = value;
 
                 m_bUpdating = true;
-                m_temperatureInputComboBox.SelectedIndex = (value < m_temperatureInputComboBox.Items.Count) ? value : -1;
+                m_temperatureInputComboBox.SelectedIndex = m_temperatureInputDatas.FindIndex(data => data.Index == value);
                 m_bUpdating = false;
             }
         }
@@ -341,7 +341,7 @@ namespace Norrano.Metro.SmartFan.CoolingDevice.Fan
                 m_fanComboBox.ItemsSource = fanDatas;
                 m_fanComboBox.SelectedIndex = Math.Max(fanDatas.FindIndex(data => data.IsSelected), 0);
                 m_temperatureInputComboBox.ItemsSource = temperatureInputDatas;
-                m_temperatureInputComboBox.SelectedIndex = (m_temperatureInputIndex < temperatureInputDatas.Count) ? m_temperatureInputIndex : -1;
+                m_temperatureInputComboBox.SelectedIndex = temperatureInputDatas.FindIndex(data => data.Index == m_temperatureInputIndex);
                 m_bUpdating = false;
 
                 m_profileGroupComboBox.Items.Clear();
@@ -406,7 +406,7 @@ namespace Norrano.Metro.SmartFan.CoolingDevice.Fan
         /// </summary>
         public bool Read4SmartMode(ref List<Point> curvePoints, out double caseSensorValue)
         {
-            caseSensorValue = ((m_temperatureInputIndex >= 0) && (m_temperatureInputIndex < m_temperatureInputDatas.Count)) ? m_temperatureInputDatas[m_temperatureInputIndex].Value : 0;
+            caseSensorValue = (m_temperatureInputComboBox.SelectedIndex >= 0) ? m_temperatureInputDatas[m_temperatureInputComboBox.SelectedIndex].Value : 0;
 
             curvePoints.Clear();
             curvePoints.AddRange(m_curvePoints);
@@ -680,7 +680,7 @@ namespace Norrano.Metro.SmartFan.CoolingDevice.Fan
                 return;
             }
 
-            m_temperatureInputIndex = m_temperatureInputComboBox.SelectedIndex;
+            m_temperatureInputIndex = m_temperatureInputDatas[m_temperatureInputComboBox.SelectedIndex].Index;
             TemperatureInputIndexChanged?.Invoke(this, new TemperatureInputIndexChangedEventArgs(m_temperatureInputIndex));
         }
 

@@ -1389,9 +1389,8 @@ namespace SmartFanConsole.Features.FanHub
             HIDDataConverter.To(newHardwareMonitorDatas, SensorTypes.Temperature, ref tmpHwmDatas);
 
             // This call clears the output list first, so it must run before the hub and graphics
-            // entries are appended. The final order is motherboard, hub, then graphics card. A
-            // temperature input's position in this list is the TemperatureInputSelection value
-            // stored in profiles, so reordering shifts every saved selection.
+            // entries are appended. The final order is motherboard, hub, then graphics card. Each
+            // entry's Index is the TemperatureInputSelection value stored in profiles.
             RetrieveTemperatureInputTitle4Motherboard(ref pCurrentTemperatureInputDatas);
 
             foreach (UserControlData tmpHwmData in tmpHwmDatas)

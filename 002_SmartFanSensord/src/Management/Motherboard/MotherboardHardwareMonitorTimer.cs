@@ -362,7 +362,7 @@ namespace SmartFanSensord.Management.Motherboard
                     pCurrentHardwareMonitoredDatas.Add(
                         new Norrano.EnvironmentControl.Common.HardwareMonitor.HardwareMonitoredData
                         {
-                            Type = Norrano.EnvironmentControl.Common.HardwareMonitor.SensorTypes.CPU,
+                            Type = Norrano.EnvironmentControl.Common.HardwareMonitor.SensorTypes.Temperature,
                             Title = "CPU",
                             DeviceUUID = deviceUUID,
                             Value = temperature,
@@ -379,7 +379,7 @@ namespace SmartFanSensord.Management.Motherboard
                     pCurrentHardwareMonitoredDatas.Add(
                         new Norrano.EnvironmentControl.Common.HardwareMonitor.HardwareMonitoredData
                         {
-                            Type = Norrano.EnvironmentControl.Common.HardwareMonitor.SensorTypes.CPU,
+                            Type = Norrano.EnvironmentControl.Common.HardwareMonitor.SensorTypes.Temperature,
                             Title = "CPU",
                             DeviceUUID = deviceUUID,
                             Value = temperature,
