@@ -26,7 +26,7 @@ namespace SmartFanConsole.MetroDialog
 		public static readonly RoutedEvent OperationCompletedEvent = EventManager.RegisterRoutedEvent("OperationCompleted", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(FanAdjacentSpeedDialog));
 
 		/// <summary>
-		/// Defaults to Mono, which Loaded treats as unsupported, so a dialog shown without a
+		/// Defaults to None, which Loaded treats as unsupported, so a dialog shown without a
 		/// successful InitializeConfig reports NotSupportedException instead of starting work.
 		/// </summary>
 		public static readonly DependencyProperty DeviceTypeProperty = DependencyProperty.Register("DeviceType", typeof(ProductDeviceTypes), typeof(FanAdjacentSpeedDialog), new UIPropertyMetadata(ProductDeviceTypes.None));
@@ -92,7 +92,7 @@ namespace SmartFanConsole.MetroDialog
 
 		/// <summary>
 		/// Must be called before the dialog is shown, because Loaded reads DeviceType and the hub
-		/// manager. Only CoolingDeviceFanHub returns true; every other type is set to Mono so
+		/// manager. Only FanHub returns true; every other type is set to None so
 		/// Loaded reports "not supported".
 		/// </summary>
 		public bool InitializeConfig(ProductDeviceTypes targetProductDeviceType, IFanControlHubBase targetFanControlHubManager, FanHubAdjacentSpeed newFanHubAdjacentSpeed)

@@ -83,8 +83,8 @@ namespace SmartFanConsole.MetroDialog
 		}
 
 		/// <summary>
-		/// Must run before the dialog loads. Only CoolingDeviceFanHub returns true and stores the
-		/// hub and sequence ID; other types become Mono, which leads to a "not supported"
+		/// Must run before the dialog loads. Only FanHub returns true and stores the
+		/// hub and sequence ID; other types become None, which leads to a "not supported"
 		/// completion on Loaded.
 		/// </summary>
 		public bool InitializeConfig(ProductDeviceTypes targetProductDeviceType, IFanControlHubBase targetFanControlHubManager, uint targetDeviceSequenceID)

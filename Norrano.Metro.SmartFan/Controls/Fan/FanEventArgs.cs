@@ -19,7 +19,7 @@ namespace Norrano.Metro.SmartFan.Controls.Fan
     }
 
     /// <summary>
-    /// Carries the temperature input the user chose (its position in the input list).
+    /// Carries the temperature input the user chose (its selection number, the item's Index).
     /// </summary>
     public class TemperatureInputIndexChangedEventArgs : EventArgs
     {

@@ -118,6 +118,16 @@ namespace MahApps.Metro.Controls
             MetroDialogOptions = new MetroDialogSettings();
             BorderThickness = new Thickness(1);
             Template = m_template;
+
+            // A MahApps program has an accent and a theme in force from the start (its App.xaml
+            // merges them); one that merged none starts on Blue and Light.
+            if (Application.Current != null)
+            {
+                Tuple<AppTheme, Accent> appStyle = ThemeManager.DetectAppStyle(Application.Current);
+                ThemeManager.ChangeAppStyle(Application.Current,
+                                            (appStyle.Item2 == null) ? ThemeManager.GetAccent("Blue") : null,
+                                            (appStyle.Item1 == null) ? ThemeManager.GetAppTheme("Light") : null);
+            }
         }
         #endregion
 

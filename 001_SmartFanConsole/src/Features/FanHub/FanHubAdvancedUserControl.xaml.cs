@@ -2008,7 +2008,7 @@ namespace SmartFanConsole.Features.FanHub
             }
 
             // FanConfigMode and FanSettingModes are compared as integers. This relies on the two
-            // enums sharing numeric values for Fixed/FixedPwm and Smart/SmartFan. An unchanged
+            // enums sharing numeric values for Fixed/FixedMode and Smart/SmartMode. An unchanged
             // mode returns false, so the caller skips the hardware write.
             if ((int)pNewSmartFanMultiCurveConfig.Mode == (int)newFanSettingMode)
             {
