@@ -3,31 +3,20 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Norrano.EnvironmentControl.Common;
+using Norrano.FanHub.Configuration;
 
 namespace Norrano.Metro.SmartFan
 {
     /// <summary>
-    /// One device entry of the device panel.
+    /// One device entry of the device panel: the device's identity (its SequenceID is its
+    /// position in the caller's device list), title and type.
     /// </summary>
-    public class ProductDeviceInfo
+    public class ProductDeviceInfo : FanHubDeviceInfo
     {
         #region Properties
         public string Title { get; set; }
 
         public ProductDeviceTypes Type { get; set; }
-
-        /// <summary>
-        /// The device's position in the caller's device list.
-        /// </summary>
-        public uint SequenceID { get; set; }
-
-        public uint VendorID { get; set; }
-
-        public uint ProductID { get; set; }
-
-        public uint FanControlCount { get; set; }
-
-        public uint TemperatureInCount { get; set; }
         #endregion
     }
 
