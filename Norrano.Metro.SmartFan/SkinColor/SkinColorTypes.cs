@@ -33,7 +33,8 @@ namespace Norrano.SkinColor
     public enum AppThemeTypes
     {
         Unknown = 0,
-        Light
+        Light,
+        Dark
     }
 
     /// <summary>

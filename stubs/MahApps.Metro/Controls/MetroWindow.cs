@@ -11,8 +11,8 @@ namespace MahApps.Metro.Controls
     /// <summary>
     /// A Window whose template shows a title bar in the accent colour holding LeftWindowCommands, the
     /// title and RightWindowCommands, the content below it, and above the content a layer that holds
-    /// the dialogs DialogManager shows. Its border takes GlowBrush while active and NonActiveGlowBrush
-    /// while not.
+    /// the dialogs DialogManager shows. Its background and foreground are the theme's WhiteColorBrush and
+    /// BlackColorBrush. Its border takes GlowBrush while active and NonActiveGlowBrush while not.
     /// </summary>
     public class MetroWindow : Window
     {
@@ -118,6 +118,8 @@ namespace MahApps.Metro.Controls
             MetroDialogOptions = new MetroDialogSettings();
             BorderThickness = new Thickness(1);
             Template = m_template;
+            SetResourceReference(BackgroundProperty, "WhiteColorBrush");
+            SetResourceReference(ForegroundProperty, "BlackColorBrush");
 
             // A MahApps program has an accent and a theme in force from the start (its App.xaml
             // merges them); one that merged none starts on Blue and Light.
