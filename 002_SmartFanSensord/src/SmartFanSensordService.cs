@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Timers;
 
+using Norrano.EnvironmentControl.Common.HardwareMonitor;
 using Norrano.HardwareMonitor.Hardware;
 using Norrano.HardwareMonitor.Mediator.Hardware.Mainboard;
 using SmartFanSensord.Management;
@@ -41,14 +43,15 @@ namespace SmartFanSensord
         #region Methods
 
         /// <summary>
-        /// Reads the intervals, hooks the hardware-monitor requests, applies the stored curves and
-        /// starts the hub-scan timer.
+        /// Reads the intervals, publishes the motherboard readings once, hooks the hardware-monitor
+        /// requests, applies the stored curves and starts the hub-scan timer.
         /// </summary>
         public bool Start()
         {
             bool ret = false;
             int fanHubScanInterval = 0;
             int motherboardInterval = 0;
+            List<HardwareMonitoredData> motherboardDatas = new List<HardwareMonitoredData>();
             SmartFanTimerPreferences timerPreferences = new SmartFanTimerPreferences();
 
             timerPreferences.ReadInterval4FanHub(out fanHubScanInterval);
@@ -59,6 +62,11 @@ namespace SmartFanSensord
             m_motherboardHardwareMonitorTimer = new MotherboardHardwareMonitorTimer();
             m_motherboardHardwareMonitorTimer.Interval = motherboardInterval;
             m_motherboardHardwareMonitorTimer.DataAvailable += MotherboardHardwareMonitorTimer_DataAvailable;
+
+            // The console builds its temperature-input list from the published readings, so they
+            // are there from the start, whatever its use flag says.
+            m_motherboardHardwareMonitorTimer.Read(ref motherboardDatas);
+            m_motherboardHardwareMonitorMediator.Write(motherboardDatas);
 
             m_fanHubSystemHealthManagement = new FanHubSystemHealthManagement();
             m_fanHubSystemHealthManagement.BeginHardwareMonitorRequest += FanHubSystemHealthManagement_BeginHardwareMonitorRequest;

@@ -116,6 +116,18 @@ namespace SmartFan.Tests
         }
 
         [Fact]
+        public void ReadingsArePublishedOnceAtStartWithoutAUser()
+        {
+            List<HardwareMonitoredData> published = new List<HardwareMonitoredData>();
+
+            StartService();
+
+            Assert.True(new RegMotherboardMediator("SmartFanSensord").Read(ref published));
+            Assert.Equal("CPU", published[0].Title);
+            Assert.Equal(70, published[0].Value);
+        }
+
+        [Fact]
         public void RescanAppliesProfilesToANewHubAndKeepsServingAfterOneGoesAway()
         {
             new SmartFanTimerPreferences().WriteInterval4FanHub(200);

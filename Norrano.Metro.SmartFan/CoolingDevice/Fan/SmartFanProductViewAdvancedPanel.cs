@@ -432,10 +432,13 @@ namespace Norrano.Metro.SmartFan.CoolingDevice.Fan
         }
 
         /// <summary>
-        /// Moves the fixed speed to that speed (RPM).
+        /// Shows Fixed, without raising FanSettingModeSelectionChanged, and moves the fixed speed to
+        /// that speed (RPM).
         /// </summary>
         public bool Write4FixedMode(int fanSpeed)
         {
+            SettingMode = FanSettingModes.Fixed;
+
             m_bUpdating = true;
             m_fanSpeedSlider.Value = fanSpeed;
             m_bUpdating = false;
