@@ -1,8 +1,6 @@
 using System;
+using System.Reflection;
 using System.Threading;
-
-using Mono.Unix;
-using Mono.Unix.Native;
 
 namespace SmartFanSensord
 {
@@ -11,6 +9,13 @@ namespace SmartFanSensord
     /// </summary>
     public static class Program
     {
+        #region Fields
+
+        private const string MONO_POSIX_ASSEMBLY_NAME = "Mono.Posix, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756";
+
+        #endregion
+
+
         #region Methods
 
         public static int Main(string[] args)
@@ -43,13 +48,21 @@ namespace SmartFanSensord
         }
 
         /// <summary>
-        /// Under Mono, Ctrl+C and SIGTERM reach the program only through UnixSignal.
+        /// Under Mono, Ctrl+C and SIGTERM reach the program only through Mono.Posix's UnixSignal.
+        /// Mono.Posix is Mono's own assembly, so it is loaded here at run time, and the program
+        /// builds where Mono is not installed.
         /// </summary>
         private static void WaitForUnixSignal()
         {
-            UnixSignal[] stopSignals = new UnixSignal[] { new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM) };
+            Assembly monoPosix = Assembly.Load(MONO_POSIX_ASSEMBLY_NAME);
+            Type unixSignalType = monoPosix.GetType("Mono.Unix.UnixSignal", true);
+            Type signumType = monoPosix.GetType("Mono.Unix.Native.Signum", true);
+            Array stopSignals = Array.CreateInstance(unixSignalType, 2);
 
-            UnixSignal.WaitAny(stopSignals);
+            stopSignals.SetValue(Activator.CreateInstance(unixSignalType, Enum.Parse(signumType, "SIGINT")), 0);
+            stopSignals.SetValue(Activator.CreateInstance(unixSignalType, Enum.Parse(signumType, "SIGTERM")), 1);
+
+            unixSignalType.GetMethod("WaitAny", new Type[] { stopSignals.GetType() }).Invoke(null, new object[] { stopSignals });
         }
 
         #endregion
