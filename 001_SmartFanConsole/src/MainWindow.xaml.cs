@@ -140,8 +140,6 @@ namespace SmartFanConsole
             //Window's event
             Loaded += MainWindow_Loaded;
 
-            Microsoft.Win32.SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
-
             Dispatcher.ShutdownStarted += Dispatcher_ShutdownStarted;
 
             //register power mode changed event handler
@@ -413,7 +411,7 @@ namespace SmartFanConsole
                     }
                 }
 
-                blResult = !blSetOperation;
+                blResult = blSetOperation;
             }
             catch (Exception e)
             {
@@ -1039,6 +1037,10 @@ namespace SmartFanConsole
 
         private void Dispatcher_ShutdownStarted(object sender, EventArgs e)
         {
+            //unregister the system event handlers, which are static and would keep the window alive
+            Microsoft.Win32.SystemEvents.PowerModeChanged -= SystemEvents_PowerModeChanged;
+            Microsoft.Win32.SystemEvents.UserPreferenceChanged -= SystemEvents_UserPreferenceChanged;
+
             //release resource
             if (m_cultureManager != null)
             {

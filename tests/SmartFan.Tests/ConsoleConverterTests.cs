@@ -121,7 +121,7 @@ namespace SmartFan.Tests
         }
 
         [Fact]
-        public void FullSpeedCurveIsDrawnFlatAtFullDuty()
+        public void FullSpeedCurveIsDrawnFlatAtFullDutyAndNoCurveDrawsNothing()
         {
             SmartFanControlConfig full = null;
             List<Point> points = new List<Point>();
@@ -132,6 +132,9 @@ namespace SmartFan.Tests
             Assert.Equal(new Point(0, 0), points[0]);
             Assert.All(points.Skip(1), a => Assert.Equal(100, a.Y));
             Assert.Equal(100, points.Last().X);
+
+            WorkloadTemperaturePairConverter.To(null, false, ref points);
+            Assert.Empty(points);
         }
 
         [Fact]

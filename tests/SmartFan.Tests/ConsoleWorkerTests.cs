@@ -150,6 +150,20 @@ namespace SmartFan.Tests
         }
 
         [Fact]
+        public void FixedPwmWithoutAStoredProfileLeavesTheFanAlone()
+        {
+            float speed = FanSpeed(2);
+
+            TestRegistry.Use();
+            RunWorkerCompletedEventArgs completed = Run(
+                new FanHubFixedPwmBackgroundWorker(m_hub, 0) { WorkerReportsProgress = true, WorkerSupportsCancellation = true },
+                new FanHubFixedPwm() { DeviceSequenceID = 0, FanControlIndex = 2, FanPwmPercetage = 40, FanSpeed = 800 });
+
+            Assert.Null(completed.Result);
+            Assert.Equal(speed, FanSpeed(2));
+        }
+
+        [Fact]
         public void EasyProfileWritesThePresetAndSetsEachFan()
         {
             SmartFanControlConfig full = null;

@@ -23,7 +23,7 @@ namespace SmartFanConsole.Utilities
 
             if (extremeZeroProfile != null)
             {
-                if (sourceDatas.Equals(extremeZeroProfile))
+                if (sourceDatas != null && sourceDatas.Equals(extremeZeroProfile))
                 {
                     // Special case: Zero profile
                     ToFullSpeed(ref destinationDatas);

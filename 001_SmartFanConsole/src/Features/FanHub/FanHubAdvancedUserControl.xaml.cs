@@ -306,7 +306,12 @@ namespace SmartFanConsole.Features.FanHub
 
             newSmartFanMultiCurveConfig = new SmartFanMultiCurveConfig();
 
-            RetrieveSmartFanProfile(fanControlIndex, currentGroupIndex, ref newSmartFanMultiCurveConfig, out bIsProfileGroupIndexChanged);
+            bSuccess = RetrieveSmartFanProfile(fanControlIndex, currentGroupIndex, ref newSmartFanMultiCurveConfig, out bIsProfileGroupIndexChanged);
+
+            if (!bSuccess)
+            {
+                return;
+            }
 
             // Choosing the input that is already stored changes nothing. Neither the hardware nor
             // the profile is written.
@@ -2733,12 +2738,14 @@ namespace SmartFanConsole.Features.FanHub
                 RetrieveHardwareMonitorDataFromFanHub(ref newFanDatas, ref newTemperatureInputDatas);
 
                 this.ucSmartFanProductViewAdvancedPanel.UpdateHardwareMonitor(newFanDatas, newTemperatureInputDatas);
-
-                senderTimer.Start();
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+            }
+            finally
+            {
+                senderTimer.Start();
             }
         }
         #endregion Private Methods - Timer

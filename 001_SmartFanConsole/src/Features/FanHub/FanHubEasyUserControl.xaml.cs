@@ -262,6 +262,7 @@ namespace SmartFanConsole.Features.FanHub
             catch (Exception e)
             {
                 Console.WriteLine(e);
+                bRet = false;
             }
             finally
             {

@@ -578,13 +578,6 @@ namespace SmartFanConsole.MetroDialog.FanHub
                     readRPM,
                     targetFanHubAdjacentSpeed.FanSpeed);
 
-                // Stops once the speed drops below the target, because further steps down only
-                // move it farther away; a fan that has stalled while a speed is requested also
-                // stops the search.
-                if ((targetFanHubAdjacentSpeed.FanSpeed != 0 && readRPM == 0) || readRPM < targetFanHubAdjacentSpeed.FanSpeed)
-                {
-                    break;
-                }
                 // targetDifferent is the RPM tolerance for this pass; the first duty cycle within
                 // it is returned.
                 if (Math.Abs(differentRPM) <= targetDifferent)
@@ -594,6 +587,13 @@ namespace SmartFanConsole.MetroDialog.FanHub
                     System.Console.WriteLine(
                         "  Fan#{0} DutyCycle = {1} %", targetFanHubAdjacentSpeed.FanControlIndex, readDutyCyclePercetage);
                     return;
+                }
+                // Stops once the speed drops below the target, because further steps down only
+                // move it farther away; a fan that has stalled while a speed is requested also
+                // stops the search.
+                if ((targetFanHubAdjacentSpeed.FanSpeed != 0 && readRPM == 0) || readRPM < targetFanHubAdjacentSpeed.FanSpeed)
+                {
+                    break;
                 }
             }
         }

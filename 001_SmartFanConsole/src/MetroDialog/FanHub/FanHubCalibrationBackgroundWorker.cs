@@ -200,12 +200,13 @@ namespace SmartFanConsole.MetroDialog.FanHub
                 }
                 // On cancellation nothing is written, but AdjustTestResult has already run on the
                 // partial data.
-                if (!pCallerWorker.CancellationPending)
+                e.Cancel = pCallerWorker.CancellationPending;
+                if (!e.Cancel)
                 {
                     for (int nControlIndex = 0; nControlIndex < lstFanSpeedDatas.Count; nControlIndex++)
                     {
                         // The test report indicates that current system does not support the test.
-                        if (lstFanSpeedDatas[nControlIndex][0].RPM == 0)
+                        if (lstFanSpeedDatas[nControlIndex].Count == 0 || lstFanSpeedDatas[nControlIndex][0].RPM == 0)
                         {
                             SmartFanMultiCurveConfig pSmartFan_ProfileConfig = new SmartFanMultiCurveConfig();
                             pFanConfigTest.Read(nControlIndex, ref pSmartFan_ProfileConfig);
@@ -244,8 +245,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
                 }
 
                 // Recover all PWM controllers
-                if (lstPwmValues.Count > 0)
-                    lstPwmValues.Clear();
+                lstPwmValues = new List<byte>();
                 for (int nControlIndex = 0; nControlIndex < fanControlCount; nControlIndex++)
                 {
                     lstPwmValues.Add(0);

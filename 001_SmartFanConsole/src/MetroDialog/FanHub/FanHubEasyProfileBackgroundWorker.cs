@@ -85,9 +85,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
                 return ;
             }
 
-            SetupFanControl(newSmartFanMultiCurveConfigs);
-
-            e.Result = true;
+            e.Result = SetupFanControl(newSmartFanMultiCurveConfigs);
         }
 
         private bool SetupFanControl(List<SmartFanMultiCurveConfig> newSmartFanMultiCurveConfigs)
@@ -208,6 +206,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                bRet = false;
             }
             finally
             {

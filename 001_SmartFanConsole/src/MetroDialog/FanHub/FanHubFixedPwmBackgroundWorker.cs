@@ -78,16 +78,14 @@ namespace SmartFanConsole.MetroDialog.FanHub
             }
 
             pSourceFanControlConfig = new SmartFanControlConfig();
-            // A failed profile write is only logged; the device is still set, using whatever the
-            // config object holds, which may be an empty config.
+            // A failed profile read or write ends the job with no device change.
             if (!ChangeRpmFixedModeInProfile(pTargetFixedPwm.FanControlIndex, pTargetFixedPwm.FanPwmPercetage, pTargetFixedPwm.FanSpeed, out pNewTemperatureInSelection, ref pSourceFanControlConfig))
             {
                 System.Console.WriteLine("Write SmartFanMultiCurveConfig file is failed.");
+                return;
             }
 
             pDestinationFanControlConfig = new FanControlConfig();            
-            // When the profile could not be read, the temperature selection passed on is the
-            // default of 64.
             Utilities.HIDDataConverter.To(pSourceFanControlConfig, pNewTemperatureInSelection, ref pDestinationFanControlConfig);
 
             retValue = m_fanControlHubManager.Set(pTargetFixedPwm.FanControlIndex, pDestinationFanControlConfig);
@@ -244,7 +242,9 @@ namespace SmartFanConsole.MetroDialog.FanHub
                 pTargetCurrentRegister = new FanHubProfileRegisterCurrent(FanHubDeviceInfoConverter.ProductName, FanHubDeviceInfoConverter.DeviceName, pTargetDeviceInfo, pTargetProfileGroupSelection, false);
 
                 pOrigineFanCurveConfig = new SmartFanMultiCurveConfig();
-                pTargetCurrentRegister.Read(fanControlIndex, ref pOrigineFanCurveConfig);
+                retValue = pTargetCurrentRegister.Read(fanControlIndex, ref pOrigineFanCurveConfig);
+                if (!retValue)
+                    return retValue;
                 pOrigineFanCurveConfig.Mode = FanConfigMode.FixedMode; // Set Fan Control Mode : FixedMode
                 pNewTemperatureInSelection = pOrigineFanCurveConfig.TemperatureInputSelection;
 
@@ -263,12 +263,16 @@ namespace SmartFanConsole.MetroDialog.FanHub
                 pTargetConfig = (SmartFanControlConfig)pOrigineFanCurveConfig.FixedModeConfig;
 
 
-                // The Copy result is overwritten later, so a failed copy does not stop the write.
+                // A failed copy stops before the write, so no stale fixed-mode values are stored.
                 retValue = SmartFanControlConfigConverter.Copy(pExtraConfig, pOrigineFanCurveConfig.TemperatureInputSelection, ref pTargetConfig);
+                if (!retValue)
+                    return retValue;
                 // The requested RPM is stored after the copy so that the copied config does not
                 // replace it.
                 pOrigineFanCurveConfig.FixedModeConfig.FanConfig.FanSpeed = Convert.ToInt32(fanSpeedValue);
-                pTargetCurrentRegister.Write(fanControlIndex, pOrigineFanCurveConfig);
+                retValue = pTargetCurrentRegister.Write(fanControlIndex, pOrigineFanCurveConfig);
+                if (!retValue)
+                    return retValue;
 
                 pNewFixedModeConfig = (SmartFanControlConfig)pExtraConfig.Clone();
                 retValue = true;
