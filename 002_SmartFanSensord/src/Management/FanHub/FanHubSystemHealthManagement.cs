@@ -82,7 +82,7 @@ namespace SmartFanSensord.Management.FanHub
                     }                 
 
                     // With no saved group selection, a default profile is created and the lookup
-                    // is tried again. If it still fails, a null reader is added to the list.
+                    // is tried again. If it still fails, the hub gets no reader.
                     ret = RetrieveFanHubProfileWriter(sourceFanHubDeviceInfo, out wCurrentFanHubProfileReader);
                     if (!ret)
                     {
@@ -90,11 +90,14 @@ namespace SmartFanSensord.Management.FanHub
                         RetrieveFanHubProfileWriter(sourceFanHubDeviceInfo, out wCurrentFanHubProfileReader);
                     }
 
-                    m_fanHubProfileRegisterReaders.Add(wCurrentFanHubProfileReader);
+                    if (wCurrentFanHubProfileReader != null)
+                    {
+                        m_fanHubProfileRegisterReaders.Add(wCurrentFanHubProfileReader);
+                    }
                 }
 
-                // Firmware setup uses the device index to pick the reader, so it relies on the
-                // reader list lining up one-to-one with the device list.
+                // Firmware setup finds each hub's reader by the hub's sequence index, so a hub
+                // without a reader keeps its current curves.
                 ret = FanHubDeviceSetupByMemberVariables();
 
                 // Starts the first hardware-monitor check so the monitoring request matches the
@@ -501,8 +504,8 @@ namespace SmartFanSensord.Management.FanHub
             }
 
             // The profile reader index can differ from the device index, because Initialize skips
-            // devices whose info conversion fails. The reader index is then used to pick the
-            // device below.
+            // devices whose info conversion fails or that get no reader. The reader is found by
+            // the device's sequence index; the device is picked by its own index.
             wIndex = FanHubProfileFinder.IndexOf(m_fanHubProfileRegisterReaders, (uint)fanHubDeviceSequenceIndex);
             if (wIndex < 0)
             {
@@ -512,7 +515,7 @@ namespace SmartFanSensord.Management.FanHub
             {
                 return ret;
             }
-            if (!m_fanControlHubDevices[wIndex].GetInfo(ref pCurrentFanHubFirmwareInfo))
+            if (!m_fanControlHubDevices[fanHubDeviceSequenceIndex].GetInfo(ref pCurrentFanHubFirmwareInfo))
             {
                 return ret;
             }
@@ -571,7 +574,7 @@ namespace SmartFanSensord.Management.FanHub
             {
                 return ret;
             }
-            ret = m_fanControlHubDevices[wIndex].SetTemperature(pCurrentTemperature);
+            ret = m_fanControlHubDevices[fanHubDeviceSequenceIndex].SetTemperature(pCurrentTemperature);
             return ret;
         }
 
@@ -582,6 +585,7 @@ namespace SmartFanSensord.Management.FanHub
         private bool FanHubDeviceSetupByMemberVariables()
         {
             bool ret = false;
+            int wIndex = 0;
             FanHubDeviceInfo sourceFanHubDeviceInfo = null;
             FanHubFirmwareControlStatus pFanHubFirmwareControlStatus = null;
 
@@ -640,6 +644,12 @@ namespace SmartFanSensord.Management.FanHub
                 }
                 pFanHubFirmwareControlStatus.Dispose();
 
+                wIndex = FanHubProfileFinder.IndexOf(m_fanHubProfileRegisterReaders, (uint)i);
+                if (wIndex < 0)
+                {
+                    continue;
+                }
+
                 for (uint j = 0; j < m_fanControlHubDevices[i].FanControlCount; j++)
                 {
                     SmartFanMultiCurveConfig config = new SmartFanMultiCurveConfig();
@@ -647,7 +657,7 @@ namespace SmartFanSensord.Management.FanHub
 
                     // A fan whose curve cannot be read or converted keeps its current hardware
                     // setting.
-                    if (m_fanHubProfileRegisterReaders[i].Read((int)j, ref config) && HIDDataConverter.To(config, ref hardwareConfig))
+                    if (m_fanHubProfileRegisterReaders[wIndex].Read((int)j, ref config) && HIDDataConverter.To(config, ref hardwareConfig))
                     {
                         m_fanControlHubDevices[i].Set((int)j, hardwareConfig);
                         Thread.Sleep(100);
@@ -799,9 +809,10 @@ namespace SmartFanSensord.Management.FanHub
             bool isProfileFind = false;
             try
             {
+                fanProfile = new List<List<SmartFanMultiCurveConfig>>();
                 for (int i = 0; i < fanHubs.Count; i++)
                 {
-                    fanProfile = new List<List<SmartFanMultiCurveConfig>>();
+                    fanProfile.Add(new List<SmartFanMultiCurveConfig>());
                 }
 
                 pCurrentSmartFanMultiCurveConfigs = new List<SmartFanMultiCurveConfig>();
@@ -891,6 +902,7 @@ namespace SmartFanSensord.Management.FanHub
                 pFanHubProfile.Read(i, ref mSmartFanMultiCurveConfig);
                 pCurrentSmartFanMultiCurveConfigs.Add(mSmartFanMultiCurveConfig);
             }
+            pFanHubProfile.Dispose();
         }
 
         /// <summary>
@@ -980,7 +992,11 @@ namespace SmartFanSensord.Management.FanHub
 
             externalTemperatureFromDevice = new List<ProductDeviceTypes>();
 
-            RetrieveTemperatureInDeviceTypeFromAllDeviceProfile(ref externalTemperatureFromDevice);
+            // ReInitialize and Dispose clear and dispose the readers under the same lock.
+            lock (m_publicLocker)
+            {
+                RetrieveTemperatureInDeviceTypeFromAllDeviceProfile(ref externalTemperatureFromDevice);
+            }
             if (externalTemperatureFromDevice.Count == 0)
             {
                 return ret;
@@ -1215,7 +1231,7 @@ namespace SmartFanSensord.Management.FanHub
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread and calls SendHardwareMonitorRequest without taking
+        /// Runs on a thread-pool thread; SendHardwareMonitorRequest reads the readers under
         /// m_publicLocker. Stopping first makes each timer fire once, so a 500 ms check runs once
         /// per start.
         /// </summary>

@@ -120,7 +120,10 @@ namespace SmartFanSensord.Management.Motherboard
 
             lock (m_resourceReadLocker)
             {
-                m_hardwareMonitorTimer.Stop();
+                if (m_hardwareMonitorTimer != null)
+                {
+                    m_hardwareMonitorTimer.Stop();
+                }
                 Status = Norrano.HardwareMonitor.Hardware.HardwareMonitorTimerStatus.Stop;
             }
         }
@@ -206,13 +209,16 @@ namespace SmartFanSensord.Management.Motherboard
             {
                 if (disposing)
                 {
-                    if (m_hardwareMonitorTimer != null)
+                    lock (m_resourceReadLocker)
                     {
-                        m_hardwareMonitorTimer.Stop();
-                        m_hardwareMonitorTimer.Dispose();
-                        m_hardwareMonitorTimer = null;
+                        if (m_hardwareMonitorTimer != null)
+                        {
+                            m_hardwareMonitorTimer.Stop();
+                            m_hardwareMonitorTimer.Dispose();
+                            m_hardwareMonitorTimer = null;
 
-                        Status = Norrano.HardwareMonitor.Hardware.HardwareMonitorTimerStatus.Stop;
+                            Status = Norrano.HardwareMonitor.Hardware.HardwareMonitorTimerStatus.Stop;
+                        }
                     }
                 }
 
