@@ -246,7 +246,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
                 tmpMultiCurveConfig.Mode = Norrano.EnvironmentControl.Common.CoolingDevice.Fan.FanConfigMode.FixedMode;
 
                 _tmpValue = upperPwmPercetage;
-                float _tmpFixedPwmLevel = SmartFanDutyCycleConverter.ToPwm((int)FanHubObsplote.Attributes.PwmResolution - 1, _tmpValue);
+                float _tmpFixedPwmLevel = SmartFanDutyCycleConverter.ToPwm((int)FanHubSpecification.Attributes.PwmResolution - 1, _tmpValue);
 
                 SmartFanMultiCurveConfigProfileModulator _modulator = new SmartFanMultiCurveConfigProfileModulator();
                 _modulator.GetRPMFixedModeProfile(Convert.ToInt32( _tmpFixedPwmLevel ), out rpmFixedModeProFile);

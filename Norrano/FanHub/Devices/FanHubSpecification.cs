@@ -3,7 +3,7 @@ namespace Norrano.FanHub.Devices
     /// <summary>
     /// Fixed attributes of the fan hubs.
     /// </summary>
-    public static class FanHubObsplote
+    public static class FanHubSpecification
     {
         /// <summary>
         /// Attribute values.
