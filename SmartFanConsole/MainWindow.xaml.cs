@@ -62,11 +62,11 @@ namespace SmartFanConsole
         const string STR_MSG_MB_MODEL_DIFFERENT = "The fan profiles and system alert configuration are going to restore to default configuration, because the motherboard has been changed.";
 
         const string STR_NODE_ENGINE_SERVICE_NOT_INSTALL = "EngineServiceNotinstalled";
-        const string STR_NODE_ENGINE_SERVICE_IS_STOPED = "EngineServiceStoped";
+        const string STR_NODE_ENGINE_SERVICE_IS_STOPPED = "EngineServiceStoped";
         const string STR_NODE_ENGINE_SERVICE_IS_STARTING = "EngineServiceStarting";
 
         const string STR_MSG_ENGINE_SERVICE_NOT_INSTALL = "EasyTune engine is not installed.";
-        const string STR_MSG_ENGINE_SERVICE_IS_STOPED = "EasyTune engine has stopped. This applicaton is going to close.";
+        const string STR_MSG_ENGINE_SERVICE_IS_STOPPED = "EasyTune engine has stopped. This applicaton is going to close.";
         const string STR_MSG_ENGINE_SERVICE_IS_STARTING = "EasyTune engine is re-starting. Please wait.";
         #endregion
 
@@ -430,7 +430,7 @@ namespace SmartFanConsole
             return blResult;
         }
 
-        private bool RetrieveProductFDeviceInfo4FanHub(ref List<ProductDeviceInfo> pCurrentProductDeviceInfos)
+        private bool RetrieveProductDeviceInfo4FanHub(ref List<ProductDeviceInfo> pCurrentProductDeviceInfos)
         {
             bool blResult = false;
             uint uiFanHubDeviceCount;
@@ -496,7 +496,7 @@ namespace SmartFanConsole
             mainPageContainerGrid.IsEnabled = bEnableMainPageContainerGrid;
         }
 
-        private void InitControlArea4productDeviceType(ProductDeviceTypes newProductDeviceFlag,
+        private void InitControlArea4ProductDeviceType(ProductDeviceTypes newProductDeviceFlag,
                                                        ProductDeviceTypes newProductDeviceSelection)
         {
             List<ProductDeviceInfo> pCurrentProductDeviceInfos = null;
@@ -510,7 +510,7 @@ namespace SmartFanConsole
             if (newProductDeviceFlag.HasFlag(ProductDeviceTypes.FanHub) == true)
             {
                 pCurrentProductDeviceInfos = new List<ProductDeviceInfo>();
-                RetrieveProductFDeviceInfo4FanHub(ref pCurrentProductDeviceInfos);
+                RetrieveProductDeviceInfo4FanHub(ref pCurrentProductDeviceInfos);
             }
 
             // The device panel is initialised only when at least one hub entry exists. With no hub
@@ -686,7 +686,7 @@ namespace SmartFanConsole
         }
 
         private bool LoadUserControl(NavigationMenuBarItemTypes newNavigationMenuBarItemType,
-                                     int newProductDeviceIIndex)
+                                     int newProductDeviceIndex)
         {
             bool blResult = false;
 
@@ -719,13 +719,13 @@ namespace SmartFanConsole
                 switch (newNavigationMenuBarItemType)
                 {
                     case NavigationMenuBarItemTypes.Easy:
-                        blResult = LoadFanHubEasyUserControl(newProductDeviceIIndex, ltFlowDirection);
+                        blResult = LoadFanHubEasyUserControl(newProductDeviceIndex, ltFlowDirection);
                         break;
                     case NavigationMenuBarItemTypes.Advanced:
-                        blResult = LoadFanHubAdvancedUserControl(newProductDeviceIIndex, ltFlowDirection);
+                        blResult = LoadFanHubAdvancedUserControl(newProductDeviceIndex, ltFlowDirection);
                         break;
                     case NavigationMenuBarItemTypes.HardwareMonitor:
-                        blResult = LoadFanHubHardwareMonitorUserControl(newProductDeviceIIndex, ltFlowDirection);
+                        blResult = LoadFanHubHardwareMonitorUserControl(newProductDeviceIndex, ltFlowDirection);
                         break;
                     // These menu items load no page, so the result stays false and the current
                     // page remains.
@@ -1022,15 +1022,15 @@ namespace SmartFanConsole
             }
 
             sw.Restart();
-            InitControlArea4productDeviceType(newProductDeviceFlag, newProductDeviceSelection);
+            InitControlArea4ProductDeviceType(newProductDeviceFlag, newProductDeviceSelection);
             sw.Stop();
-            Console.WriteLine(String.Format("InitControlArea4productDeviceType is spent {0} ms",sw.ElapsedMilliseconds));
+            Console.WriteLine(String.Format("InitControlArea4ProductDeviceType is spent {0} ms",sw.ElapsedMilliseconds));
 
             // With neither product present, a message is queued, and the window closes once the
             // user confirms it.
             if(newProductDeviceFlag == ProductDeviceTypes.None)
             {
-                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new System.Action(() => { ShwoNotificationMessageBox4FanHubDeviceNotFound(); }));
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new System.Action(() => { ShowNotificationMessageBox4FanHubDeviceNotFound(); }));
             }
             
         }
@@ -1148,7 +1148,7 @@ namespace SmartFanConsole
         {
             ProductDeviceTypeClickRoutedEventArgs productDeviceTypeClickRoutedEventArgs = null;
 
-            int currentDeviceSequnceID = 0;
+            int currentDeviceSequenceID = 0;
 
             FanHubDeviceInfo hubDeviceInfo = null;
 
@@ -1165,7 +1165,7 @@ namespace SmartFanConsole
 
             // Convert.ToInt32 throws an OverflowException for a uint above int.MaxValue. Real
             // sequence IDs are small list indexes.
-            currentDeviceSequnceID = System.Convert.ToInt32(productDeviceTypeClickRoutedEventArgs.NewDeviceInfo.SequenceID);
+            currentDeviceSequenceID = System.Convert.ToInt32(productDeviceTypeClickRoutedEventArgs.NewDeviceInfo.SequenceID);
 
             ProductDeviceTypes newProductType = productDeviceTypeClickRoutedEventArgs.NewDeviceInfo.Type;
             switch (newProductType)
@@ -1179,14 +1179,14 @@ namespace SmartFanConsole
                         // The calibration check runs only after the hub page loaded successfully.
                         if (InitMainPageContainerGrid4FanHub(productDeviceTypeClickRoutedEventArgs.NewDeviceInfo, titleBarNavigationMenuBar.Selection))
                         {
-                            if ((m_fanControlHubDevices != null) && (currentDeviceSequnceID < m_fanControlHubDevices.Count))
+                            if ((m_fanControlHubDevices != null) && (currentDeviceSequenceID < m_fanControlHubDevices.Count))
                             {
 
                                 FanHubDeviceInfoConverter.To(productDeviceTypeClickRoutedEventArgs.NewDeviceInfo.SequenceID,
-                                                             (uint)m_fanControlHubDevices[currentDeviceSequnceID].Vendor,
-                                                             (uint)m_fanControlHubDevices[currentDeviceSequnceID].ProductID,
-                                                             (uint)m_fanControlHubDevices[currentDeviceSequnceID].FanControlCount,
-                                                             (uint)m_fanControlHubDevices[currentDeviceSequnceID].TemperatureInCount,
+                                                             (uint)m_fanControlHubDevices[currentDeviceSequenceID].Vendor,
+                                                             (uint)m_fanControlHubDevices[currentDeviceSequenceID].ProductID,
+                                                             (uint)m_fanControlHubDevices[currentDeviceSequenceID].FanControlCount,
+                                                             (uint)m_fanControlHubDevices[currentDeviceSequenceID].TemperatureInCount,
                                                              ref hubDeviceInfo);
 
                                 if (hubDeviceInfo != null)
@@ -1304,7 +1304,7 @@ namespace SmartFanConsole
 
         private async void ShowFanHubCalibrationSetupDialog(uint targetDeviceSequenceID)
         {
-            FanCalibrationSetupDialog deviceMonitorDialog = null;
+            FanCalibrationSetupDialog fanCalibrationSetupDialog = null;
             int deviceSequenceID = 0;
 
             MetroWindow self;
@@ -1327,16 +1327,16 @@ namespace SmartFanConsole
                 return;
             }
 
-            deviceMonitorDialog = new FanCalibrationSetupDialog(self);
-            deviceMonitorDialog.InitializeConfig(ProductDeviceTypes.FanHub, m_fanControlHubDevices[deviceSequenceID], targetDeviceSequenceID);
+            fanCalibrationSetupDialog = new FanCalibrationSetupDialog(self);
+            fanCalibrationSetupDialog.InitializeConfig(ProductDeviceTypes.FanHub, m_fanControlHubDevices[deviceSequenceID], targetDeviceSequenceID);
 
             // The hooks are attached before the dialog is shown. Unloaded refreshes the Easy page
             // after calibration, and OperationCompleted closes the dialog.
-            deviceMonitorDialog.Unloaded += new RoutedEventHandler(FanHubCalibrationSetupDialog_Unloaded);
+            fanCalibrationSetupDialog.Unloaded += new RoutedEventHandler(FanHubCalibrationSetupDialog_Unloaded);
 
-            deviceMonitorDialog.OperationCompleted += new RoutedEventHandler(FanCalibrationSetupDialog_OperationCompleted);
+            fanCalibrationSetupDialog.OperationCompleted += new RoutedEventHandler(FanCalibrationSetupDialog_OperationCompleted);
 
-            await DialogManager.ShowMetroDialogAsync(self, deviceMonitorDialog);
+            await DialogManager.ShowMetroDialogAsync(self, fanCalibrationSetupDialog);
         }
 
         private void FanHubCalibrationSetupDialog_Unloaded(object sender, RoutedEventArgs e)
@@ -1361,12 +1361,12 @@ namespace SmartFanConsole
 
         private void FanCalibrationSetupDialog_OperationCompleted(object sender, RoutedEventArgs e)
         {
-            FanCalibrationSetupDialog fanInstallationDialog = null;
+            FanCalibrationSetupDialog fanCalibrationSetupDialog = null;
 
             MetroWindow self = null;
 
-            fanInstallationDialog = sender as FanCalibrationSetupDialog;
-            if (fanInstallationDialog == null)
+            fanCalibrationSetupDialog = sender as FanCalibrationSetupDialog;
+            if (fanCalibrationSetupDialog == null)
             {
                 return;
             }
@@ -1378,7 +1378,7 @@ namespace SmartFanConsole
             }
 
             // The hide is not awaited, so this handler returns before the dialog has closed.
-            DialogManager.HideMetroDialogAsync(self, fanInstallationDialog);
+            DialogManager.HideMetroDialogAsync(self, fanCalibrationSetupDialog);
         }
 
         private bool CheckMetricSystemForCountry()
@@ -1427,7 +1427,7 @@ namespace SmartFanConsole
         }
 
         #region  Notification dialog
-        private async void ShwoNotificationMessageBox4FanHubDeviceNotFound()
+        private async void ShowNotificationMessageBox4FanHubDeviceNotFound()
         {
             String strNodeName = "FanHubDeviceNotFound";
             String strMessage = String.Empty;
@@ -1458,7 +1458,7 @@ namespace SmartFanConsole
             Close();
         }
 
-        private async void ShwoNotificationMessageBox(String title, String message)
+        private async void ShowNotificationMessageBox(String title, String message)
         {
             MetroDialogSettings mySettings = new MetroDialogSettings()
             {
@@ -1619,7 +1619,7 @@ namespace SmartFanConsole
         {
         }
 
-        private void ChangeUserControl(AppThemeTypes newAAppThemeType)
+        private void ChangeUserControl(AppThemeTypes newAppThemeType)
         {
         }
 
@@ -1798,7 +1798,7 @@ namespace SmartFanConsole
                 {
                     LoadLanguageResource();
 
-                    HandleLanguageChnaged4DisplayFeatureFrame();
+                    HandleLanguageChanged4DisplayFeatureFrame();
                 }));
 
                 Dispatcher.Invoke(new AppLanguageChangedEventHandler(ChangeUserControl), new Object[] { e.LanguageCode });
@@ -1835,7 +1835,7 @@ namespace SmartFanConsole
             }
         }
 
-        private void HandleLanguageChnaged4DisplayFeatureFrame()
+        private void HandleLanguageChanged4DisplayFeatureFrame()
         {
             String strActiveLanguage = String.Empty;
 
@@ -1845,10 +1845,10 @@ namespace SmartFanConsole
                 return;
             }
 
-            HandleLanguageChnaged4DisplayFeatureFrame(strActiveLanguage);
+            HandleLanguageChanged4DisplayFeatureFrame(strActiveLanguage);
         }
 
-        private void HandleLanguageChnaged4DisplayFeatureFrame(String languageAbbreviation)
+        private void HandleLanguageChanged4DisplayFeatureFrame(String languageAbbreviation)
         {
             UserControl myUserControl = null;
 

@@ -119,7 +119,7 @@ namespace SmartFanConsole.Utilities
         }
 
         // 特定 Hardware monitor fan
-        public static void To(List<HIDHardwareMonitorData> sourceDatas, SensorTypes destinatioSensorType, ref List<UserControlData> destinationData)
+        public static void To(List<HIDHardwareMonitorData> sourceDatas, SensorTypes destinationSensorType, ref List<UserControlData> destinationData)
         {
             // A null destination is returned untouched. A non-null one is always emptied, even
             // when no reading matches the requested type.
@@ -138,7 +138,7 @@ namespace SmartFanConsole.Utilities
             foreach (var tempSource in sourceDatas)
             {
                 newUserControlData = null;
-                if (tempSource.Type == destinatioSensorType)
+                if (tempSource.Type == destinationSensorType)
                 {
                     newUserControlData = new UserControlData();
                     newUserControlData.Title = tempSource.Title;
@@ -159,7 +159,7 @@ namespace SmartFanConsole.Utilities
         }
 
         // 特定 Hardware monitor fan
-        public static void To(List<HardwareMonitoredData> sourceDatas, SensorTypes destinatioSensorType, ref List<UserControlData> destinationData)
+        public static void To(List<HardwareMonitoredData> sourceDatas, SensorTypes destinationSensorType, ref List<UserControlData> destinationData)
         {
             // Same rule as the HID overload, but for SensorTypes readings. Non-matching types are
             // dropped and the destination is always cleared first.
@@ -178,7 +178,7 @@ namespace SmartFanConsole.Utilities
             foreach (var tempSource in sourceDatas)
             {
                 newUserControlData = null;
-                if (tempSource.Type == destinatioSensorType)
+                if (tempSource.Type == destinationSensorType)
                 {
                     newUserControlData = new UserControlData();
                     newUserControlData.Title = tempSource.Title;

@@ -422,7 +422,7 @@ namespace SmartFanConsole.Features.FanHub
             int currentFanControlIndex = 0;
             int currentTemperatureInputIndex = 0;
             SmartFanMultiCurveConfig currentSmartFanMultiCurveConfig = null;
-            bool bcurrentGroupIndexChanged = false;
+            bool bCurrentGroupIndexChanged = false;
 
 
             try
@@ -432,7 +432,7 @@ namespace SmartFanConsole.Features.FanHub
 
                 currentSmartFanMultiCurveConfig = new SmartFanMultiCurveConfig();
 
-                bSuccess = RetrieveSmartFanProfile(currentFanControlIndex, currentGroupIndex, ref currentSmartFanMultiCurveConfig, out bcurrentGroupIndexChanged);
+                bSuccess = RetrieveSmartFanProfile(currentFanControlIndex, currentGroupIndex, ref currentSmartFanMultiCurveConfig, out bCurrentGroupIndexChanged);
 
                 if (!bSuccess)
                 {
@@ -452,7 +452,7 @@ namespace SmartFanConsole.Features.FanHub
                 // This runs only when the displayed group differs from the stored selection, so
                 // the saved selection follows what the chart now shows. Its result is overwritten
                 // by the next step.
-                if (bcurrentGroupIndexChanged)
+                if (bCurrentGroupIndexChanged)
                 {
                     bSuccess = ChangeGroupSelection(currentGroupIndex);
                 }
@@ -521,7 +521,7 @@ namespace SmartFanConsole.Features.FanHub
         private bool SetupLineChart4FixedMode(int fanControlIndex, SmartFanControlConfig newSmartFanControlConfig)
         {
             bool bSuccess = false;
-            FanHubSpeedDataRegistry speedDataRegistery = null;
+            FanHubSpeedDataRegistry speedDataRegistry = null;
             FanHubDeviceInfo retrieveHidInfo = null;
             List<FanSpeedData> newFanSpeedList = null;
             FanSpeedDataCollection newFanSpeedCollection = null;
@@ -551,18 +551,18 @@ namespace SmartFanConsole.Features.FanHub
                     return bSuccess;
                 }
 
-                speedDataRegistery = new FanHubSpeedDataRegistry(FanHubDeviceInfoConverter.ProductName, FanHubDeviceInfoConverter.DeviceName, retrieveHidInfo);
+                speedDataRegistry = new FanHubSpeedDataRegistry(FanHubDeviceInfoConverter.ProductName, FanHubDeviceInfoConverter.DeviceName, retrieveHidInfo);
 
                 // A fan with no calibration record draws no fixed-mode chart, and the method
                 // returns false.
-                if (!speedDataRegistery.IsExist(fanControlIndex))
+                if (!speedDataRegistry.IsExist(fanControlIndex))
                 {
                     return bSuccess;
                 }
 
                 newFanSpeedList = new List<FanSpeedData>();
 
-                speedDataRegistery.Read(fanControlIndex, ref newFanSpeedList);
+                speedDataRegistry.Read(fanControlIndex, ref newFanSpeedList);
 
                 newFanSpeedCollection = new FanSpeedDataCollection();
 
@@ -603,9 +603,9 @@ namespace SmartFanConsole.Features.FanHub
             }
             finally
             {
-                if (speedDataRegistery != null)
+                if (speedDataRegistry != null)
                 {
-                    speedDataRegistery.Dispose();
+                    speedDataRegistry.Dispose();
                 }
             }
 
@@ -618,7 +618,7 @@ namespace SmartFanConsole.Features.FanHub
             uint currentGroupIndex = 0;
             int currentFanControlIndex = 0;
             SmartFanMultiCurveConfig newSmartFanMultiCurveConfig = null;
-            bool bcurrentGroupIndexChanged = false;
+            bool bCurrentGroupIndexChanged = false;
 
             if (this.m_fanControlHubManager == null)
             {
@@ -651,7 +651,7 @@ namespace SmartFanConsole.Features.FanHub
                 currentFanControlIndex, 
                 currentGroupIndex, 
                 ref newSmartFanMultiCurveConfig, 
-                out bcurrentGroupIndexChanged);
+                out bCurrentGroupIndexChanged);
 
             SetupLineChart4FixedMode(currentFanControlIndex, newSmartFanMultiCurveConfig.FixedModeConfig);
         }
@@ -745,7 +745,7 @@ namespace SmartFanConsole.Features.FanHub
         {
             bool bSuccess = false;
             List<FanSpeedData> newFanSpeedList = null;
-            FanHubSpeedDataRegistry speedDataRegistery = null;
+            FanHubSpeedDataRegistry speedDataRegistry = null;
             FanHubDeviceInfo retrieveHidInfo = null;
             List<TestDataPair> newTestDataPairList = null;
 
@@ -762,11 +762,11 @@ namespace SmartFanConsole.Features.FanHub
                 return bSuccess;
             }
 
-            speedDataRegistery = new FanHubSpeedDataRegistry(FanHubDeviceInfoConverter.ProductName, FanHubDeviceInfoConverter.DeviceName, retrieveHidInfo);
+            speedDataRegistry = new FanHubSpeedDataRegistry(FanHubDeviceInfoConverter.ProductName, FanHubDeviceInfoConverter.DeviceName, retrieveHidInfo);
 
             newFanSpeedList = new List<FanSpeedData>();
 
-            bSuccess = speedDataRegistery.Read(fanControlIndex, ref newFanSpeedList);
+            bSuccess = speedDataRegistry.Read(fanControlIndex, ref newFanSpeedList);
 
             // 如果沒有校正，補零
             if (!bSuccess || newFanSpeedList.Count == 0)
@@ -778,12 +778,12 @@ namespace SmartFanConsole.Features.FanHub
 
             // The registry object is released before the panel is updated, so the store is not
             // held open during UI work.
-            if (speedDataRegistery != null)
+            if (speedDataRegistry != null)
             {
-                speedDataRegistery.Dispose();
+                speedDataRegistry.Dispose();
             }
 
-            speedDataRegistery = null;
+            speedDataRegistry = null;
 
             newTestDataPairList = new List<TestDataPair>();
 
@@ -1440,7 +1440,7 @@ namespace SmartFanConsole.Features.FanHub
         private bool SetupFanControl(List<SmartFanMultiCurveConfig> sourceSmartFanMultiCurveConfigs)
         {
             bool bSuccess = false;
-            bool bAnySuccess = false;
+            bool bAnyFailure = false;
             int bestCount = 0;
 
             if (sourceSmartFanMultiCurveConfigs.Count == 0)
@@ -1475,7 +1475,7 @@ namespace SmartFanConsole.Features.FanHub
 
                 if (!bSuccess)
                 {
-                    bAnySuccess = true;
+                    bAnyFailure = true;
                 }
 
                 // This pauses 100 ms after each hub write, on the caller's thread. For three fans
@@ -1485,7 +1485,7 @@ namespace SmartFanConsole.Features.FanHub
 
             // The result is true only when every fan write in the loop returned true. One failure
             // makes the whole call false, but the loop still attempts the remaining fans.
-            bSuccess = !bAnySuccess;
+            bSuccess = !bAnyFailure;
 
             return bSuccess;
         }
@@ -1676,7 +1676,7 @@ namespace SmartFanConsole.Features.FanHub
             return bSuccess;
         }
 
-        private bool ChangeGroupSelection(uint newroupIndex)
+        private bool ChangeGroupSelection(uint newGroupIndex)
         {
             bool bSuccess = true;
             FanHubDeviceInfo currentHidInfo = null;
@@ -1696,7 +1696,7 @@ namespace SmartFanConsole.Features.FanHub
 
             FanHubProfileGroupSelectionRegister newProfileGroupSelector = new FanHubProfileGroupSelectionRegister(FanHubDeviceInfoConverter.ProductName, FanHubDeviceInfoConverter.DeviceName, currentHidInfo);
 
-            bSuccess = newProfileGroupSelector.Write(newroupIndex);
+            bSuccess = newProfileGroupSelector.Write(newGroupIndex);
 
             if (newProfileGroupSelector != null)
             {
@@ -1904,7 +1904,7 @@ namespace SmartFanConsole.Features.FanHub
         private bool Save2Profile(FanHubDeviceInfo sourceFanHubDeviceInfo, List<SmartFanMultiCurveConfig> newSmartFanMultiCurveConfigs)
         {
             bool bSuccess = false;
-            bool bAnySuccess = false;
+            bool bAnyFailure = false;
             uint currentProfileGroupIndex = 0;
 
             if (newSmartFanMultiCurveConfigs.Count == 0)
@@ -1935,11 +1935,11 @@ namespace SmartFanConsole.Features.FanHub
 
                 if (!bSuccess)
                 {
-                    bAnySuccess = true;
+                    bAnyFailure = true;
                 }
             }
 
-            bSuccess = !bAnySuccess;
+            bSuccess = !bAnyFailure;
             return bSuccess;
         }
 
@@ -1953,7 +1953,7 @@ namespace SmartFanConsole.Features.FanHub
         private bool Save2ProfileNotCurrent(FanHubDeviceInfo sourceFanHubDeviceInfo, uint sourceProfileGroupIndex, List<SmartFanMultiCurveConfig> newSmartFanMultiCurveConfigs)
         {
             bool bSuccess = false;
-            bool bAnySuccess = false;
+            bool bAnyFailure = false;
             FanHubProfileRegister currentFanHubProfileRegister = null;
             int bestCount = 0;
 
@@ -1983,11 +1983,11 @@ namespace SmartFanConsole.Features.FanHub
 
                 if (!bSuccess)
                 {
-                    bAnySuccess = true;
+                    bAnyFailure = true;
                 }
             }
 
-            bSuccess = !bAnySuccess;
+            bSuccess = !bAnyFailure;
 
             return bSuccess;
         }

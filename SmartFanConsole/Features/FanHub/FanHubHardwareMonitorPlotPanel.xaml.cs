@@ -314,23 +314,23 @@ namespace SmartFanConsole.Features.FanHub
         private void HardwareMonitorDispatcherTimer_Tick(object sender, System.EventArgs e)
         {
             List<HIDHardwareMonitorData> currentHIDHardwareMonitorDatas = null;
-            DispatcherTimer currentDispatcher = null;
+            DispatcherTimer currentDispatcherTimer = null;
 
 
-            currentDispatcher = sender as DispatcherTimer;
-            if (currentDispatcher == null)
+            currentDispatcherTimer = sender as DispatcherTimer;
+            if (currentDispatcherTimer == null)
             {
                 return;
             }
 
-            currentDispatcher.Stop();
+            currentDispatcherTimer.Stop();
 
 
             // After the first quick sample, the timer drops back to the regular interval.
             if (this.QuickUpdateHardwareMonitorInfo)
             {
                 this.QuickUpdateHardwareMonitorInfo = false;
-                currentDispatcher.Interval = this.ScanTimeInterval;
+                currentDispatcherTimer.Interval = this.ScanTimeInterval;
             }
 
     
@@ -344,7 +344,7 @@ namespace SmartFanConsole.Features.FanHub
                 UpdateLineChart(false, currentHIDHardwareMonitorDatas);
 
 
-                currentDispatcher.Start();
+                currentDispatcherTimer.Start();
             }
             catch (Exception ex)
             {

@@ -67,9 +67,9 @@ namespace SmartFanConsole.MetroDialog.FanHub
             FanHubDeviceInfo targetFanControlHubInfo = null;
             UInt32 readSelectedProfileGroup = 0;
             float readDutyCyclePercetage = 0f;
-            float readTemperatureInCelsius = 0f;
+            float newPwmPercetage = 0f;
             bool bFoundInTestRun = false;
-            float upperBoundDutyCyclePercetage = 0f;
+            float allowedFanSpeedDiff = 0f;
             float targetFanSpeedDiff = 100f;
 
             if ((sender as BackgroundWorker) == null)
@@ -136,22 +136,21 @@ namespace SmartFanConsole.MetroDialog.FanHub
             {
                 // Step 5 searches in up to three passes, widening the allowed RPM error each time:
                 // 100, then 200, then 300 RPM. The first pass that lands within tolerance wins.
-                upperBoundDutyCyclePercetage = targetFanSpeedDiff;
+                allowedFanSpeedDiff = targetFanSpeedDiff;
                 for (int nPageIndex = 0; nPageIndex < 3; nPageIndex++)
                 {
                     bFoundInTestRun = false;
-                    // FanTestRunOperation returns its found duty cycle through this out variable;
-                    // the name is misleading, since it holds a percentage and not a temperature.
-                    readTemperatureInCelsius = 0;
+                    // FanTestRunOperation returns its found duty cycle through this out variable.
+                    newPwmPercetage = 0;
                     FanTestRunOperation(targetFanControlHubInfo, readSelectedProfileGroup,
-                        pAdjacentSpeedArgument, false, upperBoundDutyCyclePercetage, readDutyCyclePercetage,
-                        out bFoundInTestRun, out readTemperatureInCelsius);
+                        pAdjacentSpeedArgument, false, allowedFanSpeedDiff, readDutyCyclePercetage,
+                        out bFoundInTestRun, out newPwmPercetage);
                     if (bFoundInTestRun)
                     {
                         // The refined duty cycle replaces the one taken from the calibration file,
                         // so the profile keeps the value that was actually measured.
                         if (!ChangeRpmFixedModeInProfile(targetFanControlHubInfo, readSelectedProfileGroup,
-                            pAdjacentSpeedArgument.FanControlIndex, readTemperatureInCelsius, pAdjacentSpeedArgument.FanSpeed))
+                            pAdjacentSpeedArgument.FanControlIndex, newPwmPercetage, pAdjacentSpeedArgument.FanSpeed))
                         {
                             System.Console.WriteLine("Write SmartFanMultiCurveConfig file is failed.");
                             return;
@@ -161,7 +160,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
 
                     // If all three passes fail, the profile keeps the duty cycle written in Step
                     // 4.
-                    upperBoundDutyCyclePercetage = upperBoundDutyCyclePercetage + targetFanSpeedDiff;
+                    allowedFanSpeedDiff = allowedFanSpeedDiff + targetFanSpeedDiff;
                 }
             }
             else

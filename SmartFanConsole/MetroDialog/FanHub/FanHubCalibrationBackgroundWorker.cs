@@ -63,8 +63,8 @@ namespace SmartFanConsole.MetroDialog.FanHub
             // Step 2: Setup feature parameters instance
             // Retrieve the SmartFanCalibrationPreferences.dat
             int fanControlCount = (-1);
-            int pwmMaximumValue = 0;
-            int testHoldWaitingTime = 0;
+            int pwmPercetage = 0;
+            int testHoldThresholdRate = 0;
             int testHoldWaitingTimeDefault = 0;
             int testHoldWaitingTimeEnhancement = 0;
             int testHoldWaitingMilliSeconds = 0;
@@ -106,7 +106,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
                 return;
 
             // << Step 2 >>
-            new FanHubCalibrationPreferences().ReadWaitingTime(ref testHoldWaitingTime,
+            new FanHubCalibrationPreferences().ReadWaitingTime(ref testHoldThresholdRate,
                 ref testHoldWaitingTimeDefault, ref testHoldWaitingTimeEnhancement);
 
             try
@@ -116,7 +116,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
                 // The duty cycle starts at 100 percent and drops by 10 each step. testHoldRate
                 // counts up in step with it, so the rate always equals 100 minus the duty cycle:
                 // 11 samples, 100, 90, … 0.
-                pwmMaximumValue = 100;
+                pwmPercetage = 100;
 
                 lstPwmValues = new List<byte>();
                 currentFanSpeedValues = new List<float>();
@@ -138,24 +138,24 @@ namespace SmartFanConsole.MetroDialog.FanHub
                         // 0 percent is sent as PWM 1 rather than 0, and 100 percent as 0xff.
                         // Values in between are scaled by 2.55; for example, 50 percent gives
                         // 127.5, which rounds to 128.
-                        if (pwmMaximumValue == 0)
+                        if (pwmPercetage == 0)
                             lstPwmValues.Add(1);
-                        else if (pwmMaximumValue == 100)
+                        else if (pwmPercetage == 100)
                             lstPwmValues.Add(0xff);
                         else
                         {
-                            pwmValue = pwmMaximumValue * 2.55f;
+                            pwmValue = pwmPercetage * 2.55f;
                             lstPwmValues.Add(Convert.ToByte(pwmValue));
                         }
                     }
                     this.m_fanControlHubManager.SetFanPWM(lstPwmValues);
                     pCallerWorker.ReportProgress(testHoldRate);
                     // The first, full-speed step holds for a fixed five seconds so the fans can
-                    // settle. Steps up to testHoldWaitingTime use the default hold; later, slower
+                    // settle. Steps up to testHoldThresholdRate use the default hold; later, slower
                     // steps use the enhancement hold.
-                    if (testHoldRate >= 0 && testHoldRate <= testHoldWaitingTime)
+                    if (testHoldRate >= 0 && testHoldRate <= testHoldThresholdRate)
                     {
-                        if (pwmMaximumValue == 100)
+                        if (pwmPercetage == 100)
                         {
                             testHoldWaitingMilliSeconds = 5 * 1000;
                         }
@@ -176,7 +176,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
                     for (int nControlIndex = 0; nControlIndex < currentFanSpeedValues.Count; nControlIndex++)
                     {
                         FanSpeedData currentPwmRpmInCollection = new FanSpeedData();
-                        currentPwmRpmInCollection.PwmPercetage = pwmMaximumValue;
+                        currentPwmRpmInCollection.PwmPercetage = pwmPercetage;
 
                         currentPwmRpmInCollection.RPM = (float)Math.Round(currentFanSpeedValues[nControlIndex]);
 
@@ -184,8 +184,8 @@ namespace SmartFanConsole.MetroDialog.FanHub
                          lstFanSpeedDatas[nControlIndex].Add(currentPwmRpmInCollection);
                     }
 
-                    pwmMaximumValue = pwmMaximumValue - 10;
-                    if (pwmMaximumValue < 0)
+                    pwmPercetage = pwmPercetage - 10;
+                    if (pwmPercetage < 0)
                     {
                         break;
                     }

@@ -229,7 +229,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
 
             FanHubProfileRegisterCurrent _fanHubProfileRegister = null;
             SmartFanMultiCurveConfig tmpMultiCurveConfig = null;
-            SmartFanControlConfig rpmFixedModeProFile = null;
+            SmartFanControlConfig rpmFixedModeProfile = null;
 
             SmartFanControlConfig _tmpRpmFixedModeConfig = null;
             float _tmpValue;
@@ -249,10 +249,10 @@ namespace SmartFanConsole.MetroDialog.FanHub
                 float _tmpFixedPwmLevel = SmartFanDutyCycleConverter.ToPwm((int)FanHubSpecification.Attributes.PwmResolution - 1, _tmpValue);
 
                 SmartFanMultiCurveConfigProfileModulator _modulator = new SmartFanMultiCurveConfigProfileModulator();
-                _modulator.GetRPMFixedModeProfile(Convert.ToInt32( _tmpFixedPwmLevel ), out rpmFixedModeProFile);
+                _modulator.GetRPMFixedModeProfile(Convert.ToInt32( _tmpFixedPwmLevel ), out rpmFixedModeProfile);
 
                 _tmpRpmFixedModeConfig = tmpMultiCurveConfig.FixedModeConfig;
-                SmartFanControlConfigConverter.Copy(rpmFixedModeProFile, tmpMultiCurveConfig.TemperatureInputSelection, ref _tmpRpmFixedModeConfig);
+                SmartFanControlConfigConverter.Copy(rpmFixedModeProfile, tmpMultiCurveConfig.TemperatureInputSelection, ref _tmpRpmFixedModeConfig);
 
                 tmpMultiCurveConfig.FixedModeConfig.FanConfig.FanSpeed = Convert.ToInt32(fanSpeedValue);
                 _fanHubProfileRegister.Write(fanControlIndex, tmpMultiCurveConfig);

@@ -118,7 +118,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
         private bool RetrieveFanSpeed(int fanControlIndex, List<HIDHardwareMonitorData> hardwareMonitoredDatas, out float pTargetFanSpeed)
         {
             bool retValue = false;
-            int ptargetIndex = 0;
+            int pTargetIndex = 0;
             string pTargetTitle = string.Empty;
             pTargetFanSpeed = 0;
 
@@ -127,11 +127,11 @@ namespace SmartFanConsole.MetroDialog.FanHub
                 return retValue;
 
             RetrieveFanControlTitle(fanControlIndex, out pTargetTitle);
-            ptargetIndex = FindData.IndexOf(hardwareMonitoredDatas, SensorTypes.Fan, pTargetTitle);
-            if (ptargetIndex < 0)
+            pTargetIndex = FindData.IndexOf(hardwareMonitoredDatas, SensorTypes.Fan, pTargetTitle);
+            if (pTargetIndex < 0)
                 return retValue;
 
-            pTargetFanSpeed = hardwareMonitoredDatas[ptargetIndex].Value;
+            pTargetFanSpeed = hardwareMonitoredDatas[pTargetIndex].Value;
             retValue = true;
             return retValue;
         }
@@ -206,7 +206,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
             FanHubDeviceInfo pTargetDeviceInfo = null;
             uint pTargetProfileGroupSelection = 0;
             FanHubProfileRegisterCurrent pTargetCurrentRegister = null;
-            SmartFanMultiCurveConfig pOrigineFanCurveConfig = null;
+            SmartFanMultiCurveConfig pOriginFanCurveConfig = null;
             SmartFanControlConfig pExtraConfig = null;
             SmartFanControlConfig pTargetConfig = null;
             float pFanPWM = 0;
@@ -241,12 +241,12 @@ namespace SmartFanConsole.MetroDialog.FanHub
                 // Initialize 
                 pTargetCurrentRegister = new FanHubProfileRegisterCurrent(FanHubDeviceInfoConverter.ProductName, FanHubDeviceInfoConverter.DeviceName, pTargetDeviceInfo, pTargetProfileGroupSelection, false);
 
-                pOrigineFanCurveConfig = new SmartFanMultiCurveConfig();
-                retValue = pTargetCurrentRegister.Read(fanControlIndex, ref pOrigineFanCurveConfig);
+                pOriginFanCurveConfig = new SmartFanMultiCurveConfig();
+                retValue = pTargetCurrentRegister.Read(fanControlIndex, ref pOriginFanCurveConfig);
                 if (!retValue)
                     return retValue;
-                pOrigineFanCurveConfig.Mode = FanConfigMode.FixedMode; // Set Fan Control Mode : FixedMode
-                pNewTemperatureInSelection = pOrigineFanCurveConfig.TemperatureInputSelection;
+                pOriginFanCurveConfig.Mode = FanConfigMode.FixedMode; // Set Fan Control Mode : FixedMode
+                pNewTemperatureInSelection = pOriginFanCurveConfig.TemperatureInputSelection;
 
                 upperPwmValue = upperPwmPercetage;
 
@@ -260,17 +260,17 @@ namespace SmartFanConsole.MetroDialog.FanHub
 
                 pFanCurveModulator.GetRPMFixedModeProfile(Convert.ToInt32(pFanPWM), out pExtraConfig);
 
-                pTargetConfig = (SmartFanControlConfig)pOrigineFanCurveConfig.FixedModeConfig;
+                pTargetConfig = (SmartFanControlConfig)pOriginFanCurveConfig.FixedModeConfig;
 
 
                 // A failed copy stops before the write, so no stale fixed-mode values are stored.
-                retValue = SmartFanControlConfigConverter.Copy(pExtraConfig, pOrigineFanCurveConfig.TemperatureInputSelection, ref pTargetConfig);
+                retValue = SmartFanControlConfigConverter.Copy(pExtraConfig, pOriginFanCurveConfig.TemperatureInputSelection, ref pTargetConfig);
                 if (!retValue)
                     return retValue;
                 // The requested RPM is stored after the copy so that the copied config does not
                 // replace it.
-                pOrigineFanCurveConfig.FixedModeConfig.FanConfig.FanSpeed = Convert.ToInt32(fanSpeedValue);
-                retValue = pTargetCurrentRegister.Write(fanControlIndex, pOrigineFanCurveConfig);
+                pOriginFanCurveConfig.FixedModeConfig.FanConfig.FanSpeed = Convert.ToInt32(fanSpeedValue);
+                retValue = pTargetCurrentRegister.Write(fanControlIndex, pOriginFanCurveConfig);
                 if (!retValue)
                     return retValue;
 
