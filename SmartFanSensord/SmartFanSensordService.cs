@@ -141,7 +141,7 @@ namespace SmartFanSensord
 
         private void MotherboardHardwareMonitorTimer_DataAvailable(object sender, HardwareMonitorDataAvailableEventArgs e)
         {
-            m_fanHubSystemHealthManagement.WriteDate(e.Data);
+            m_fanHubSystemHealthManagement.WriteData(e.Data);
             m_motherboardHardwareMonitorMediator.Write(e.Data);
         }
 

@@ -67,10 +67,10 @@ namespace SmartFanSensord.Management
         /// </summary>
         public void ReadInterval4FanHub(out int pCurrentScanInterval)
         {
-            string regSubkeyName = string.Empty;
+            string regValueName = string.Empty;
             UInt32 temporaryValue = 0;
 
-            pCurrentScanInterval = VAL_DEFAULT_FANHUB_SCAN_DEVICE_INTERVALE;
+            pCurrentScanInterval = VAL_DEFAULT_FANHUB_SCAN_DEVICE_INTERVAL;
             do
             {
                 if (true == string.IsNullOrEmpty(this.Subkey))
@@ -95,22 +95,22 @@ namespace SmartFanSensord.Management
                     break;
                 }
 
-                regSubkeyName = REG_NAME_FANHUB_SCAN_DEVICE_INTERVAL;
-                if (false == this.m_registryKeyManager.IsValueNameExist(this.BaseKey, this.Subkey, regSubkeyName))
+                regValueName = REG_NAME_FANHUB_SCAN_DEVICE_INTERVAL;
+                if (false == this.m_registryKeyManager.IsValueNameExist(this.BaseKey, this.Subkey, regValueName))
                 {
                     break;
                 }
 
                 try
                 {
-                    this.m_registryKeyManager.ReadDwordValue(this.BaseKey, this.Subkey, regSubkeyName, out temporaryValue);
+                    this.m_registryKeyManager.ReadDwordValue(this.BaseKey, this.Subkey, regValueName, out temporaryValue);
                     // Convert.ToInt32 throws for DWORDs above int.MaxValue; the catch turns that
                     // into the default.
                     pCurrentScanInterval = Convert.ToInt32(temporaryValue);
                 }
                 catch
                 {
-                    pCurrentScanInterval = VAL_DEFAULT_FANHUB_SCAN_DEVICE_INTERVALE;
+                    pCurrentScanInterval = VAL_DEFAULT_FANHUB_SCAN_DEVICE_INTERVAL;
                 }
             } while (false);
         }
@@ -122,7 +122,7 @@ namespace SmartFanSensord.Management
         public bool WriteInterval4FanHub(int newScanInterval)
         {
             bool bRetVal = false;
-            string regSubkeyName = string.Empty;
+            string regValueName = string.Empty;
             UInt32 temporaryValue = 0;
 
             do
@@ -149,11 +149,11 @@ namespace SmartFanSensord.Management
 
                 try
                 {
-                    regSubkeyName = REG_NAME_FANHUB_SCAN_DEVICE_INTERVAL;
+                    regValueName = REG_NAME_FANHUB_SCAN_DEVICE_INTERVAL;
                     // Convert.ToUInt32 throws for negative intervals, so for example -1 is
                     // rejected and false is returned instead of storing 4294967295.
                     temporaryValue = Convert.ToUInt32(newScanInterval);
-                    this.m_registryKeyManager.WriteDwordValue(this.BaseKey, this.Subkey, regSubkeyName, temporaryValue);
+                    this.m_registryKeyManager.WriteDwordValue(this.BaseKey, this.Subkey, regValueName, temporaryValue);
                     bRetVal = true;
                 }
                 catch
@@ -168,12 +168,12 @@ namespace SmartFanSensord.Management
         /// <summary>
         /// Same fallback rules as the hub interval, with its own 5000 default.
         /// </summary>
-        public void ReadHardwareMonitorInterval4Motherboard(out int pCurrentFanHubScanInterval)
+        public void ReadHardwareMonitorInterval4Motherboard(out int pCurrentInterval)
         {
-            string regSubkeyName = string.Empty;
+            string regValueName = string.Empty;
             UInt32 temporaryValue = 0;
 
-            pCurrentFanHubScanInterval = VAL_DEFAULT_MOTHERBOARD_HARDWARE_MONITOR_INTERVAL;
+            pCurrentInterval = VAL_DEFAULT_MOTHERBOARD_HARDWARE_MONITOR_INTERVAL;
             do
             {
                 if (true == string.IsNullOrEmpty(this.Subkey))
@@ -196,20 +196,20 @@ namespace SmartFanSensord.Management
                     break;
                 }
 
-                regSubkeyName = REG_NAME_MOTHERBOARD_HARDWARE_MONITOR_INTERVAL;
-                if (false == this.m_registryKeyManager.IsValueNameExist(this.BaseKey, this.Subkey, regSubkeyName))
+                regValueName = REG_NAME_MOTHERBOARD_HARDWARE_MONITOR_INTERVAL;
+                if (false == this.m_registryKeyManager.IsValueNameExist(this.BaseKey, this.Subkey, regValueName))
                 {
                     break;
                 }
 
                 try
                 {
-                    this.m_registryKeyManager.ReadDwordValue(this.BaseKey, this.Subkey, regSubkeyName, out temporaryValue);
-                    pCurrentFanHubScanInterval = Convert.ToInt32(temporaryValue);
+                    this.m_registryKeyManager.ReadDwordValue(this.BaseKey, this.Subkey, regValueName, out temporaryValue);
+                    pCurrentInterval = Convert.ToInt32(temporaryValue);
                 }
                 catch
                 {
-                    pCurrentFanHubScanInterval = VAL_DEFAULT_MOTHERBOARD_HARDWARE_MONITOR_INTERVAL;
+                    pCurrentInterval = VAL_DEFAULT_MOTHERBOARD_HARDWARE_MONITOR_INTERVAL;
                 }
             } while (false);
         }
@@ -217,10 +217,10 @@ namespace SmartFanSensord.Management
         /// <summary>
         /// Negative intervals fail the conversion and return false.
         /// </summary>
-        public bool WriteHardwareMonitorInterval4Motherboard(int newFanHubScanInterval)
+        public bool WriteHardwareMonitorInterval4Motherboard(int newInterval)
         {
             bool bRetVal = false;
-            string regSubkeyName = string.Empty;
+            string regValueName = string.Empty;
             UInt32 temporaryValue = 0;
 
             do
@@ -247,9 +247,9 @@ namespace SmartFanSensord.Management
 
                 try
                 {
-                    regSubkeyName = REG_NAME_MOTHERBOARD_HARDWARE_MONITOR_INTERVAL;
-                    temporaryValue = Convert.ToUInt32(newFanHubScanInterval);
-                    this.m_registryKeyManager.WriteDwordValue(this.BaseKey, this.Subkey, regSubkeyName, temporaryValue);
+                    regValueName = REG_NAME_MOTHERBOARD_HARDWARE_MONITOR_INTERVAL;
+                    temporaryValue = Convert.ToUInt32(newInterval);
+                    this.m_registryKeyManager.WriteDwordValue(this.BaseKey, this.Subkey, regValueName, temporaryValue);
                     bRetVal = true;
                 }
                 catch
@@ -264,12 +264,12 @@ namespace SmartFanSensord.Management
         /// <summary>
         /// Same fallback rules as the hub interval, with its own 5000 default.
         /// </summary>
-        public void ReadHardwareMonitorInterval4GraphicsCard(out int pCurrentFanHubScanInterval)
+        public void ReadHardwareMonitorInterval4GraphicsCard(out int pCurrentInterval)
         {
-            string regSubkeyName = string.Empty;
+            string regValueName = string.Empty;
             UInt32 temporaryValue = 0;
 
-            pCurrentFanHubScanInterval = VAL_DEFAULT_GRAPHICS_CARD_HARDWARE_MONITOR_INTERVAL;
+            pCurrentInterval = VAL_DEFAULT_GRAPHICS_CARD_HARDWARE_MONITOR_INTERVAL;
             do
             {
                 if (true == string.IsNullOrEmpty(this.Subkey))
@@ -292,20 +292,20 @@ namespace SmartFanSensord.Management
                     break;
                 }
 
-                regSubkeyName = REG_NAME_GRAPHICS_CARD_HARDWARE_MONITOR_INTERVAL;
-                if (false == this.m_registryKeyManager.IsValueNameExist(this.BaseKey, this.Subkey, regSubkeyName))
+                regValueName = REG_NAME_GRAPHICS_CARD_HARDWARE_MONITOR_INTERVAL;
+                if (false == this.m_registryKeyManager.IsValueNameExist(this.BaseKey, this.Subkey, regValueName))
                 {
                     break;
                 }
 
                 try
                 {
-                    this.m_registryKeyManager.ReadDwordValue(this.BaseKey, this.Subkey, regSubkeyName, out temporaryValue);
-                    pCurrentFanHubScanInterval = Convert.ToInt32(temporaryValue);
+                    this.m_registryKeyManager.ReadDwordValue(this.BaseKey, this.Subkey, regValueName, out temporaryValue);
+                    pCurrentInterval = Convert.ToInt32(temporaryValue);
                 }
                 catch
                 {
-                    pCurrentFanHubScanInterval = VAL_DEFAULT_GRAPHICS_CARD_HARDWARE_MONITOR_INTERVAL;
+                    pCurrentInterval = VAL_DEFAULT_GRAPHICS_CARD_HARDWARE_MONITOR_INTERVAL;
                 }
             } while (false);
         }
@@ -313,10 +313,10 @@ namespace SmartFanSensord.Management
         /// <summary>
         /// Negative intervals fail the conversion and return false.
         /// </summary>
-        public bool WriteHardwareMonitorInterval4GraphicsCard(int newFanHubScanInterval)
+        public bool WriteHardwareMonitorInterval4GraphicsCard(int newInterval)
         {
             bool bRetVal = false;
-            string regSubkeyName = string.Empty;
+            string regValueName = string.Empty;
             UInt32 temporaryValue = 0;
 
             do
@@ -343,9 +343,9 @@ namespace SmartFanSensord.Management
 
                 try
                 {
-                    regSubkeyName = REG_NAME_GRAPHICS_CARD_HARDWARE_MONITOR_INTERVAL;
-                    temporaryValue = Convert.ToUInt32(newFanHubScanInterval);
-                    this.m_registryKeyManager.WriteDwordValue(this.BaseKey, this.Subkey, regSubkeyName, temporaryValue);
+                    regValueName = REG_NAME_GRAPHICS_CARD_HARDWARE_MONITOR_INTERVAL;
+                    temporaryValue = Convert.ToUInt32(newInterval);
+                    this.m_registryKeyManager.WriteDwordValue(this.BaseKey, this.Subkey, regValueName, temporaryValue);
                     bRetVal = true;
                 }
                 catch
@@ -472,7 +472,7 @@ namespace SmartFanSensord.Management
         /// Defaults are in the same unit the callers use for the intervals; each applies when its
         /// registry value is absent or unreadable.
         /// </summary>
-        private const int VAL_DEFAULT_FANHUB_SCAN_DEVICE_INTERVALE = 5000;
+        private const int VAL_DEFAULT_FANHUB_SCAN_DEVICE_INTERVAL = 5000;
         private const int VAL_DEFAULT_MOTHERBOARD_HARDWARE_MONITOR_INTERVAL = 5000;
         private const int VAL_DEFAULT_GRAPHICS_CARD_HARDWARE_MONITOR_INTERVAL = 5000;
 

@@ -83,11 +83,11 @@ namespace SmartFanSensord.Management.FanHub
 
                     // With no saved group selection, a default profile is created and the lookup
                     // is tried again. If it still fails, the hub gets no reader.
-                    ret = RetrieveFanHubProfileWriter(sourceFanHubDeviceInfo, out wCurrentFanHubProfileReader);
+                    ret = RetrieveFanHubProfileReader(sourceFanHubDeviceInfo, out wCurrentFanHubProfileReader);
                     if (!ret)
                     {
                         CreateProfiles4FanHub(sourceFanHubDeviceInfo);
-                        RetrieveFanHubProfileWriter(sourceFanHubDeviceInfo, out wCurrentFanHubProfileReader);
+                        RetrieveFanHubProfileReader(sourceFanHubDeviceInfo, out wCurrentFanHubProfileReader);
                     }
 
                     if (wCurrentFanHubProfileReader != null)
@@ -123,9 +123,9 @@ namespace SmartFanSensord.Management.FanHub
                         OnEndHardwareMonitorRequest();
                     }
 
-                    foreach (var mF in m_fanHubProfileRegisterReaders)
+                    foreach (var reader in m_fanHubProfileRegisterReaders)
                     {
-                        mF.Dispose();
+                        reader.Dispose();
                     }
 
                     m_fanHubProfileRegisterReaders.Clear();
@@ -166,18 +166,18 @@ namespace SmartFanSensord.Management.FanHub
         {
             bool ret = false;
 
-            List<IFanControlHubBase> currnet = new List<IFanControlHubBase>();
+            List<IFanControlHubBase> current = new List<IFanControlHubBase>();
             pOriginalDeviceCount = 0;
             pNewDeviceCount = 0;
             lock (m_publicLocker)
             {
-                if (RetrieveFanHubDevice(ref currnet))
+                if (RetrieveFanHubDevice(ref current))
                 {
-                    ret = currnet.Count != m_fanControlHubDevices.Count;
+                    ret = current.Count != m_fanControlHubDevices.Count;
                 }                
 
                 pOriginalDeviceCount = m_fanControlHubDevices.Count;
-                pNewDeviceCount = currnet.Count;
+                pNewDeviceCount = current.Count;
             }
             return ret;
         }
@@ -200,12 +200,12 @@ namespace SmartFanSensord.Management.FanHub
             size = m_fanControlHubDevices.Count;
             for (int i = 0; i < size; i++)
             {
-                FanHubFirmwareInfo temp = null;
-                if (m_fanControlHubDevices[i].GetInfo(ref temp))
+                FanHubFirmwareInfo info = null;
+                if (m_fanControlHubDevices[i].GetInfo(ref info))
                 {
-                    if (!temp.ExternalConnectorStatus.HasFlag(HIDExternalConnectorStatus.BuiltInSensor))
+                    if (!info.ExternalConnectorStatus.HasFlag(HIDExternalConnectorStatus.BuiltInSensor))
                     {
-                        if (!temp.FanControlStatus)
+                        if (!info.FanControlStatus)
                         {
                             ret = true;
                             break;
@@ -239,14 +239,14 @@ namespace SmartFanSensord.Management.FanHub
             size = m_fanControlHubDevices.Count;
             for (int i = 0; i < size; i++)
             {
-                FanHubFirmwareInfo temp = null;
-                if (!m_fanControlHubDevices[i].GetInfo(ref temp))
+                FanHubFirmwareInfo info = null;
+                if (!m_fanControlHubDevices[i].GetInfo(ref info))
                 {
                     isError = true;
                     continue;
                 }
 
-                if (temp == null)
+                if (info == null)
                 {
                     isError = true;
                     continue;
@@ -259,10 +259,10 @@ namespace SmartFanSensord.Management.FanHub
                 }
 
                 wFanHubFirmwareControlStatus = new FanHubFirmwareControlStatus(FanHubDeviceInfoConverter.ProductName, FanHubDeviceInfoConverter.DeviceName, sourceFanHubDeviceInfo, false);
-                if (!temp.ExternalConnectorStatus.HasFlag(HIDExternalConnectorStatus.BuiltInSensor))
+                if (!info.ExternalConnectorStatus.HasFlag(HIDExternalConnectorStatus.BuiltInSensor))
                 {
                     // 開啟
-                    if (!temp.FanControlStatus)
+                    if (!info.FanControlStatus)
                     {
                         if (!m_fanControlHubDevices[i].Enable(true))
                         {
@@ -281,7 +281,7 @@ namespace SmartFanSensord.Management.FanHub
                 else
                 {
                     // 關閉
-                    if (temp.FanControlStatus)
+                    if (info.FanControlStatus)
                     {
                         if (!m_fanControlHubDevices[i].Enable(false))
                         {
@@ -385,7 +385,7 @@ namespace SmartFanSensord.Management.FanHub
         /// Returns false on empty data, no devices or no profiles. Otherwise it is true only if
         /// every eligible hub accepted its temperatures.
         /// </summary>
-        public bool WriteDate(List<HardwareMonitoredData> newHardwareMonitoredDatas)
+        public bool WriteData(List<HardwareMonitoredData> newHardwareMonitoredDatas)
         {
             bool ret = false;
             bool isError = false;
@@ -447,9 +447,9 @@ namespace SmartFanSensord.Management.FanHub
                 }
                 
 
-                foreach (var mF in m_fanHubProfileRegisterReaders)
+                foreach (var reader in m_fanHubProfileRegisterReaders)
                 { 
-                    mF.Dispose();
+                    reader.Dispose();
                 }
                 m_fanHubProfileRegisterReaders.Clear();
             }
@@ -674,18 +674,18 @@ namespace SmartFanSensord.Management.FanHub
         /// Clears the given list and fills it from the device manager. It returns false only for a
         /// null list.
         /// </summary>
-        private bool RetrieveFanHubDevice(ref List<IFanControlHubBase> pCurrentmFanControlHubDevices)
+        private bool RetrieveFanHubDevice(ref List<IFanControlHubBase> pCurrentFanControlHubDevices)
         {
             bool ret = false;
-            if (pCurrentmFanControlHubDevices == null)
+            if (pCurrentFanControlHubDevices == null)
             {
                 return ret;
             }
-            if (pCurrentmFanControlHubDevices.Count > 0)
+            if (pCurrentFanControlHubDevices.Count > 0)
             {
-                pCurrentmFanControlHubDevices.Clear();
+                pCurrentFanControlHubDevices.Clear();
             }
-            FanHubDeviceManagement.Instance.Get(ref pCurrentmFanControlHubDevices);
+            FanHubDeviceManagement.Instance.Get(ref pCurrentFanControlHubDevices);
 
             ret = true;
             return ret;
@@ -696,7 +696,7 @@ namespace SmartFanSensord.Management.FanHub
         /// Initialize can create one. On success the reader's Changed event is hooked to the
         /// profile timer.
         /// </summary>
-        private bool RetrieveFanHubProfileWriter(FanHubDeviceInfo sourceFanHubDeviceInfo, out FanHubProfileRegisterCurrent pCurrentFanHubProfileReader)
+        private bool RetrieveFanHubProfileReader(FanHubDeviceInfo sourceFanHubDeviceInfo, out FanHubProfileRegisterCurrent pCurrentFanHubProfileReader)
         {
             bool ret = false;
             FanHubProfileGroupSelectionRegister pFanHubProfileGroupSelectionRegister = null;
@@ -731,7 +731,7 @@ namespace SmartFanSensord.Management.FanHub
             return ret;
         }
 
-        private bool RetrieveFanHubProfileWriter(ref List<FanHubProfileRegisterCurrent> pCurrentFanHubProfileReaders)
+        private bool RetrieveFanHubProfileReader(ref List<FanHubProfileRegisterCurrent> pCurrentFanHubProfileReaders)
         {
             bool ret = false;
             if (pCurrentFanHubProfileReaders == null)
@@ -740,9 +740,9 @@ namespace SmartFanSensord.Management.FanHub
             }
             if (pCurrentFanHubProfileReaders.Count > 0)
             {
-                foreach (var mF in pCurrentFanHubProfileReaders)
+                foreach (var reader in pCurrentFanHubProfileReaders)
                 {
-                    mF.Dispose();
+                    reader.Dispose();
                 }
                 pCurrentFanHubProfileReaders.Clear();
             }
@@ -1002,7 +1002,7 @@ namespace SmartFanSensord.Management.FanHub
                 return ret;
             }
 
-            RetrieveExtrnalDevice(externalTemperatureFromDevice, out externalTemperatureInDeviceFlag);
+            RetrieveExternalDevice(externalTemperatureFromDevice, out externalTemperatureInDeviceFlag);
 
             // Nothing means every profile uses only built-in sensors, so an active monitoring
             // request is no longer needed.
@@ -1112,7 +1112,7 @@ namespace SmartFanSensord.Management.FanHub
             ProductDeviceTypes externalTemperatureInDeviceType = ProductDeviceTypes.None;
             int size = 0;
             bool isMbUsed = false;
-            bool isExtenalUsed = false;
+            bool isExternalUsed = false;
 
             if (pCurrentTemperatureInFromDevice == null)
             {
@@ -1145,21 +1145,21 @@ namespace SmartFanSensord.Management.FanHub
                 RetrieveProfile(m_fanHubProfileRegisterReaders[i], ref pCurrentSmartFanMultiCurveConfigs);
 
                 isMbUsed = false;
-                isExtenalUsed = false;
+                isExternalUsed = false;
                 if (pCurrentSmartFanMultiCurveConfigs.Count > 0)
                 {
                     isMbUsed = CheckSmartFanProfile4TemperatureInputSource(pCurrentSmartFanMultiCurveConfigs, ProductDeviceTypes.Motherboard);
-                    isExtenalUsed = CheckSmartFanProfile4TemperatureInputSource(pCurrentSmartFanMultiCurveConfigs, ProductDeviceTypes.DigitalIO);
+                    isExternalUsed = CheckSmartFanProfile4TemperatureInputSource(pCurrentSmartFanMultiCurveConfigs, ProductDeviceTypes.DigitalIO);
                 }
                 
                 externalTemperatureInDeviceType = ProductDeviceTypes.None;
-                if (isMbUsed || isExtenalUsed)
+                if (isMbUsed || isExternalUsed)
                 {
                     if (isMbUsed)
                     {
                         externalTemperatureInDeviceType = ProductDeviceTypes.Motherboard;
                     }
-                    if (isExtenalUsed)
+                    if (isExternalUsed)
                     {
                         externalTemperatureInDeviceType = externalTemperatureInDeviceType | ProductDeviceTypes.DigitalIO;
                     }
@@ -1176,10 +1176,10 @@ namespace SmartFanSensord.Management.FanHub
         /// Returns Nothing when no entry has the Motherboard or DigitalIO flag. Builtin entries
         /// never add to the result.
         /// </summary>
-        private void RetrieveExtrnalDevice(List<ProductDeviceTypes> sourceTemperatureInFromDevice, out ProductDeviceTypes destinationTemperatureInFromDeviceFlag)
+        private void RetrieveExternalDevice(List<ProductDeviceTypes> sourceTemperatureInFromDevice, out ProductDeviceTypes destinationTemperatureInFromDeviceFlag)
         {
             bool isMbUsed = false;
-            bool isExtenalUsed = false;
+            bool isExternalUsed = false;
             destinationTemperatureInFromDeviceFlag = ProductDeviceTypes.None;
             for (int i = 0; i < sourceTemperatureInFromDevice.Count; i++)
             {
@@ -1193,7 +1193,7 @@ namespace SmartFanSensord.Management.FanHub
             {
                 if (sourceTemperatureInFromDevice[i].HasFlag(ProductDeviceTypes.DigitalIO))
                 {
-                    isExtenalUsed = true;
+                    isExternalUsed = true;
                     break;
                 }
             }
@@ -1202,7 +1202,7 @@ namespace SmartFanSensord.Management.FanHub
             {
                 destinationTemperatureInFromDeviceFlag = ProductDeviceTypes.Motherboard;
             }
-            if (isExtenalUsed)
+            if (isExternalUsed)
             {
                 destinationTemperatureInFromDeviceFlag = destinationTemperatureInFromDeviceFlag | ProductDeviceTypes.DigitalIO;
             }
