@@ -214,8 +214,8 @@ namespace SmartFanConsole
                 // as fanHubDeviceInfo. It must run before each register object below is built, or
                 // they would pick up names from whichever hub was converted last.
                 FanHubDeviceInfoConverter.To((uint)fanHubSequenceID,
-                                             (uint)m_fanControlHubDevices[iCurrentHubDevice].Vendor,
-                                             (uint)m_fanControlHubDevices[iCurrentHubDevice].ProductID,
+                                             m_fanControlHubDevices[iCurrentHubDevice].Vendor,
+                                             m_fanControlHubDevices[iCurrentHubDevice].ProductID,
                                              (uint)m_fanControlHubDevices[iCurrentHubDevice].FanControlCount,
                                              (uint)m_fanControlHubDevices[iCurrentHubDevice].TemperatureInCount,
                                              ref fanHubDeviceInfo);
@@ -358,8 +358,8 @@ namespace SmartFanConsole
 
             //by fanHubSequenceID, retrieve the information of product name, device name and the count of fan control channels
             FanHubDeviceInfoConverter.To((uint)currentHubDevice,
-                                         (uint)m_fanControlHubDevices[currentHubDevice].Vendor,
-                                         (uint)m_fanControlHubDevices[currentHubDevice].ProductID,
+                                         m_fanControlHubDevices[currentHubDevice].Vendor,
+                                         m_fanControlHubDevices[currentHubDevice].ProductID,
                                          (uint)m_fanControlHubDevices[currentHubDevice].FanControlCount,
                                          (uint)m_fanControlHubDevices[currentHubDevice].TemperatureInCount,
                                          ref fanHubDeviceInfo);
@@ -464,8 +464,8 @@ namespace SmartFanConsole
                     Title = "SELTEVIA RGB FAN COMMANDER",
                     Type = ProductDeviceTypes.FanHub,
                     SequenceID = (uint)i,
-                    VendorID = (uint)m_fanControlHubDevices[i].Vendor,
-                    ProductID = (uint)m_fanControlHubDevices[i].ProductID,
+                    VendorID = m_fanControlHubDevices[i].Vendor,
+                    ProductID = m_fanControlHubDevices[i].ProductID,
                     FanControlCount = (uint)m_fanControlHubDevices[i].FanControlCount,
                     TemperatureInCount = (uint)m_fanControlHubDevices[i].TemperatureInCount
                 };
@@ -625,9 +625,9 @@ namespace SmartFanConsole
             }
 
             //record last input profile
-            if ((NavigationMenuBarItemTypes)newNavigationMenuBarItemType ==  NavigationMenuBarItemTypes.Easy ||
-                (NavigationMenuBarItemTypes)newNavigationMenuBarItemType == NavigationMenuBarItemTypes.Advanced ||
-                (NavigationMenuBarItemTypes)newNavigationMenuBarItemType == NavigationMenuBarItemTypes.HardwareMonitor)
+            if (newNavigationMenuBarItemType ==  NavigationMenuBarItemTypes.Easy ||
+                newNavigationMenuBarItemType == NavigationMenuBarItemTypes.Advanced ||
+                newNavigationMenuBarItemType == NavigationMenuBarItemTypes.HardwareMonitor)
             {
                 interfaceType = newNavigationMenuBarItemType;
             }
@@ -1183,8 +1183,8 @@ namespace SmartFanConsole
                             {
 
                                 FanHubDeviceInfoConverter.To(productDeviceTypeClickRoutedEventArgs.NewDeviceInfo.SequenceID,
-                                                             (uint)m_fanControlHubDevices[currentDeviceSequenceID].Vendor,
-                                                             (uint)m_fanControlHubDevices[currentDeviceSequenceID].ProductID,
+                                                             m_fanControlHubDevices[currentDeviceSequenceID].Vendor,
+                                                             m_fanControlHubDevices[currentDeviceSequenceID].ProductID,
                                                              (uint)m_fanControlHubDevices[currentDeviceSequenceID].FanControlCount,
                                                              (uint)m_fanControlHubDevices[currentDeviceSequenceID].TemperatureInCount,
                                                              ref hubDeviceInfo);
@@ -1244,8 +1244,8 @@ namespace SmartFanConsole
                 // The static converter names are refreshed for each hub before its reader is
                 // constructed.
                 FanHubDeviceInfoConverter.To((uint)i,
-                    (uint)m_fanControlHubDevices[i].Vendor,
-                    (uint)m_fanControlHubDevices[i].ProductID,
+                    m_fanControlHubDevices[i].Vendor,
+                    m_fanControlHubDevices[i].ProductID,
                     (uint)m_fanControlHubDevices[i].FanControlCount,
                     (uint)m_fanControlHubDevices[i].TemperatureInCount,
                     ref fanHubDeviceInfo);

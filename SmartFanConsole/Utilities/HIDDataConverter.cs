@@ -59,10 +59,10 @@ namespace SmartFanConsole.Utilities
                 }
 
                 // 處理風扇裝置
-                var fanIndex = FanIndexConverter.UuidToFanIndex((int)tempSource.DeviceUUID);
+                var fanIndex = FanIndexConverter.UuidToFanIndex(tempSource.DeviceUUID);
                 // 還未紀錄這個風扇編號
                 if (detachedFanIndexes.Exists(a => a == fanIndex) == false &&
-                    destinationData.Exists(a => a.Type == tempSource.Type && FanIndexConverter.UuidToFanIndex((int)a.DeviceUUID) == fanIndex) == false)
+                    destinationData.Exists(a => a.Type == tempSource.Type && FanIndexConverter.UuidToFanIndex(a.DeviceUUID) == fanIndex) == false)
                 {
                     // 若目前轉速是 0，則需要另外紀錄
                     if (tempSource.Value <= 0)
@@ -88,7 +88,7 @@ namespace SmartFanConsole.Utilities
 
                 // 否則代表風扇裝置已經被紀錄過了。
                 // 找到已經被紀錄的裝置，若已經為非零值則無須理會其它顯示值
-                var findResult = destinationData.Find(a => a.Type == tempSource.Type && FanIndexConverter.UuidToFanIndex((int)a.DeviceUUID) == fanIndex);
+                var findResult = destinationData.Find(a => a.Type == tempSource.Type && FanIndexConverter.UuidToFanIndex(a.DeviceUUID) == fanIndex);
                 // 如果已經被記錄紀錄的轉速為零，而新的值非零時必須要移除原本的紀錄，重加入一個非零的值。
                 if (findResult != null)
                     if (findResult.Value <= 0 && tempSource.Value > 0)
@@ -146,10 +146,10 @@ namespace SmartFanConsole.Utilities
                     switch (tempSource.Type)
                     {
                         case SensorTypes.Temperature:
-                            newUserControlData.Index = Norrano.FanHub.Devices.TemperatureInputIndexConverter.UuidToTemperatureInputIndex((int)tempSource.DeviceUUID);
+                            newUserControlData.Index = Norrano.FanHub.Devices.TemperatureInputIndexConverter.UuidToTemperatureInputIndex(tempSource.DeviceUUID);
                             break;
                         case SensorTypes.Fan:
-                            newUserControlData.Index = FanIndexConverter.UuidToFanIndex((int)tempSource.DeviceUUID);
+                            newUserControlData.Index = FanIndexConverter.UuidToFanIndex(tempSource.DeviceUUID);
                             break;
                     }
 
@@ -186,10 +186,10 @@ namespace SmartFanConsole.Utilities
                     switch (tempSource.Type)
                     {
                         case SensorTypes.Temperature:
-                            newUserControlData.Index = Norrano.FanHub.Devices.TemperatureInputIndexConverter.UuidToTemperatureInputIndex((int)tempSource.DeviceUUID);
+                            newUserControlData.Index = Norrano.FanHub.Devices.TemperatureInputIndexConverter.UuidToTemperatureInputIndex(tempSource.DeviceUUID);
                             break;
                         case SensorTypes.Fan:
-                            newUserControlData.Index = FanIndexConverter.UuidToFanIndex((int)tempSource.DeviceUUID);
+                            newUserControlData.Index = FanIndexConverter.UuidToFanIndex(tempSource.DeviceUUID);
                             break;
                     }
 

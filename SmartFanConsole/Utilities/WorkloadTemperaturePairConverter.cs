@@ -117,8 +117,8 @@ namespace SmartFanConsole.Utilities
                     destinationDatas.FanConfig.Slope = (float)Math.Round(fDeltaSlope, 2, MidpointRounding.AwayFromZero);
                     // The tolerance is then forced to 3, overriding the interval set above
                     // whatever the caller passed.
-                    destinationDatas.FanConfig.DeltaTemperature = (byte)3;
-                    destinationDatas.FanConfig.TargetZoneBoundary = (byte)0;
+                    destinationDatas.FanConfig.DeltaTemperature = 3;
+                    destinationDatas.FanConfig.TargetZoneBoundary = 0;
 
                     // The extra step plus the loop's own step skips index 2, which the main slope
                     // already covers. Segments start at point 3.

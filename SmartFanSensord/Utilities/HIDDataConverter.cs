@@ -68,9 +68,7 @@ namespace SmartFanSensord.Utilities
                 destinationData.MainFanConfig.TemperatureLimitValueOfFanOff = sourceDatas.FanConfig.TemperatureLimitValueOfFanOff;
                 destinationData.MainFanConfig.TemperatureLimitValueOfFanStart = sourceDatas.FanConfig.TemperatureLimitValueOfFanStart;
                 destinationData.MainFanConfig.TemperatureLimitValueOfFanFullSpeed = sourceDatas.FanConfig.TemperatureLimitValueOfFanFullSpeed;
-                // StartPWM is cast to int here; a fractional source value is truncated toward
-                // zero.
-                destinationData.MainFanConfig.StartPWM = (int)sourceDatas.FanConfig.StartPWM;
+                destinationData.MainFanConfig.StartPWM = sourceDatas.FanConfig.StartPWM;
                 destinationData.MainFanConfig.Slope = sourceDatas.FanConfig.Slope;
                 destinationData.MainFanConfig.DeltaTemperature = sourceDatas.FanConfig.DeltaTemperature;
                 destinationData.MainFanConfig.TemperatureInputSelection = sourceTemperatureInputSelection;

@@ -284,8 +284,8 @@ namespace SmartFanConsole.Features.FanHub
 
             FanHubDeviceInfoConverter.To(
                         this.DeviceSequenceID,
-                        (uint)this.m_fanControlHubManager.Vendor,
-                        (uint)this.m_fanControlHubManager.ProductID,
+                        this.m_fanControlHubManager.Vendor,
+                        this.m_fanControlHubManager.ProductID,
                         (uint)this.m_fanControlHubManager.FanControlCount,
                         (uint)this.m_fanControlHubManager.TemperatureInCount,
                         ref currentHidInfo);
@@ -373,8 +373,8 @@ namespace SmartFanConsole.Features.FanHub
 
             FanHubDeviceInfoConverter.To(
                         this.DeviceSequenceID,
-                        (uint)this.m_fanControlHubManager.Vendor,
-                        (uint)this.m_fanControlHubManager.ProductID,
+                        this.m_fanControlHubManager.Vendor,
+                        this.m_fanControlHubManager.ProductID,
                         (uint)this.m_fanControlHubManager.FanControlCount,
                         (uint)this.m_fanControlHubManager.TemperatureInCount,
                         ref currentHidInfo);
@@ -540,8 +540,8 @@ namespace SmartFanConsole.Features.FanHub
             {
                 FanHubDeviceInfoConverter.To(
                     this.DeviceSequenceID,
-                    (uint)this.m_fanControlHubManager.Vendor,
-                    (uint)this.m_fanControlHubManager.ProductID,
+                    this.m_fanControlHubManager.Vendor,
+                    this.m_fanControlHubManager.ProductID,
                     (uint)this.m_fanControlHubManager.FanControlCount,
                     (uint)this.m_fanControlHubManager.TemperatureInCount,
                     ref retrieveHidInfo);
@@ -574,7 +574,7 @@ namespace SmartFanConsole.Features.FanHub
                 }
 
                 FanSpeedDataParser.GetRange(
-                    (int)newSmartFanControlConfig.FanConfig.StartPWM,
+                    newSmartFanControlConfig.FanConfig.StartPWM,
                     newFanSpeedCollection,
                     out fanSpeed,
                     out maxPwmDataIndex,
@@ -627,8 +627,8 @@ namespace SmartFanConsole.Features.FanHub
 
             FanHubDeviceInfoConverter.To(
                         this.DeviceSequenceID,
-                        (uint)this.m_fanControlHubManager.Vendor,
-                        (uint)this.m_fanControlHubManager.ProductID,
+                        this.m_fanControlHubManager.Vendor,
+                        this.m_fanControlHubManager.ProductID,
                         (uint)this.m_fanControlHubManager.FanControlCount,
                         (uint)this.m_fanControlHubManager.TemperatureInCount,
                         ref currentHidInfo);
@@ -670,8 +670,8 @@ namespace SmartFanConsole.Features.FanHub
 
             FanHubDeviceInfoConverter.To(
                         this.DeviceSequenceID,
-                        (uint)this.m_fanControlHubManager.Vendor,
-                        (uint)this.m_fanControlHubManager.ProductID,
+                        this.m_fanControlHubManager.Vendor,
+                        this.m_fanControlHubManager.ProductID,
                         (uint)this.m_fanControlHubManager.FanControlCount,
                         (uint)this.m_fanControlHubManager.TemperatureInCount,
                         ref currentHidInfo);
@@ -751,8 +751,8 @@ namespace SmartFanConsole.Features.FanHub
 
             FanHubDeviceInfoConverter.To(
                 this.DeviceSequenceID,
-                (uint)this.m_fanControlHubManager.Vendor,
-                (uint)this.m_fanControlHubManager.ProductID,
+                this.m_fanControlHubManager.Vendor,
+                this.m_fanControlHubManager.ProductID,
                 (uint)this.m_fanControlHubManager.FanControlCount,
                 (uint)this.m_fanControlHubManager.TemperatureInCount,
                 ref retrieveHidInfo);
@@ -851,8 +851,8 @@ namespace SmartFanConsole.Features.FanHub
 
             FanHubDeviceInfoConverter.To(
                         this.DeviceSequenceID,
-                        (uint)this.m_fanControlHubManager.Vendor,
-                        (uint)this.m_fanControlHubManager.ProductID,
+                        this.m_fanControlHubManager.Vendor,
+                        this.m_fanControlHubManager.ProductID,
                         (uint)this.m_fanControlHubManager.FanControlCount,
                         (uint)this.m_fanControlHubManager.TemperatureInCount,
                         ref currentHidInfo);
@@ -929,8 +929,8 @@ namespace SmartFanConsole.Features.FanHub
 
             FanHubDeviceInfoConverter.To(
                         this.DeviceSequenceID,
-                        (uint)this.m_fanControlHubManager.Vendor,
-                        (uint)this.m_fanControlHubManager.ProductID,
+                        this.m_fanControlHubManager.Vendor,
+                        this.m_fanControlHubManager.ProductID,
                         (uint)this.m_fanControlHubManager.FanControlCount,
                         (uint)this.m_fanControlHubManager.TemperatureInCount,
                         ref currentHidInfo);
@@ -980,8 +980,8 @@ namespace SmartFanConsole.Features.FanHub
 
             FanHubDeviceInfoConverter.To(
                         this.DeviceSequenceID,
-                        (uint)this.m_fanControlHubManager.Vendor,
-                        (uint)this.m_fanControlHubManager.ProductID,
+                        this.m_fanControlHubManager.Vendor,
+                        this.m_fanControlHubManager.ProductID,
                         (uint)this.m_fanControlHubManager.FanControlCount,
                         (uint)this.m_fanControlHubManager.TemperatureInCount,
                         ref currentHidInfo);
@@ -1021,8 +1021,8 @@ namespace SmartFanConsole.Features.FanHub
 
             FanHubDeviceInfoConverter.To(
                         this.DeviceSequenceID,
-                        (uint)this.m_fanControlHubManager.Vendor,
-                        (uint)this.m_fanControlHubManager.ProductID,
+                        this.m_fanControlHubManager.Vendor,
+                        this.m_fanControlHubManager.ProductID,
                         (uint)this.m_fanControlHubManager.FanControlCount,
                         (uint)this.m_fanControlHubManager.TemperatureInCount,
                         ref currentHidInfo);
@@ -1081,8 +1081,8 @@ namespace SmartFanConsole.Features.FanHub
 
             FanHubDeviceInfoConverter.To(
                         this.DeviceSequenceID,
-                        (uint)this.m_fanControlHubManager.Vendor,
-                        (uint)this.m_fanControlHubManager.ProductID,
+                        this.m_fanControlHubManager.Vendor,
+                        this.m_fanControlHubManager.ProductID,
                         (uint)this.m_fanControlHubManager.FanControlCount,
                         (uint)this.m_fanControlHubManager.TemperatureInCount,
                         ref currentHidInfo);
@@ -1565,8 +1565,8 @@ namespace SmartFanConsole.Features.FanHub
 
             FanHubDeviceInfoConverter.To(
                 this.DeviceSequenceID,
-                (uint)this.m_fanControlHubManager.Vendor,
-                (uint)this.m_fanControlHubManager.ProductID,
+                this.m_fanControlHubManager.Vendor,
+                this.m_fanControlHubManager.ProductID,
                 (uint)this.m_fanControlHubManager.FanControlCount,
                 (uint)this.m_fanControlHubManager.TemperatureInCount,
                 ref currentHidInfo);
@@ -1683,8 +1683,8 @@ namespace SmartFanConsole.Features.FanHub
 
             FanHubDeviceInfoConverter.To(
                 this.DeviceSequenceID,
-                (uint)this.m_fanControlHubManager.Vendor,
-                (uint)this.m_fanControlHubManager.ProductID,
+                this.m_fanControlHubManager.Vendor,
+                this.m_fanControlHubManager.ProductID,
                 (uint)this.m_fanControlHubManager.FanControlCount,
                 (uint)this.m_fanControlHubManager.TemperatureInCount,
                 ref currentHidInfo);
@@ -1806,8 +1806,8 @@ namespace SmartFanConsole.Features.FanHub
 
             FanHubDeviceInfoConverter.To(
                 this.DeviceSequenceID,
-                (uint)this.m_fanControlHubManager.Vendor,
-                (uint)this.m_fanControlHubManager.ProductID,
+                this.m_fanControlHubManager.Vendor,
+                this.m_fanControlHubManager.ProductID,
                 (uint)this.m_fanControlHubManager.FanControlCount,
                 (uint)this.m_fanControlHubManager.TemperatureInCount,
                 ref currentHidInfo);
@@ -2164,8 +2164,8 @@ namespace SmartFanConsole.Features.FanHub
 
             FanHubDeviceInfoConverter.To(
                 this.DeviceSequenceID,
-                (uint)this.m_fanControlHubManager.Vendor,
-                (uint)this.m_fanControlHubManager.ProductID,
+                this.m_fanControlHubManager.Vendor,
+                this.m_fanControlHubManager.ProductID,
                 (uint)this.m_fanControlHubManager.FanControlCount,
                 (uint)this.m_fanControlHubManager.TemperatureInCount,
                 ref currentHidInfo);
@@ -2184,7 +2184,7 @@ namespace SmartFanConsole.Features.FanHub
 
             // The flag is true when the requested group is not the one stored as selected.
             // SetupLineChart uses it to write the requested group back as the selection.
-            pbProfileGroupIndexDifferent = currentGroupIndex != (uint)profileGroupIndex;
+            pbProfileGroupIndexDifferent = currentGroupIndex != profileGroupIndex;
 
             try
             {

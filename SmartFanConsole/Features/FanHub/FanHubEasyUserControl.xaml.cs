@@ -627,8 +627,8 @@ namespace SmartFanConsole.Features.FanHub
             pNewDeviceInfo = new FanHubDeviceInfo();
 
             pNewDeviceInfo.SequenceID = this.DeviceSequenceID;
-            pNewDeviceInfo.VendorID = (uint)this.m_fanControlHubManager.Vendor;
-            pNewDeviceInfo.ProductID = (uint)this.m_fanControlHubManager.ProductID;
+            pNewDeviceInfo.VendorID = this.m_fanControlHubManager.Vendor;
+            pNewDeviceInfo.ProductID = this.m_fanControlHubManager.ProductID;
 
             pNewDeviceInfo.FanControlCount = (uint)this.m_fanControlHubManager.FanControlCount;
             pNewDeviceInfo.TemperatureInCount = (uint)this.m_fanControlHubManager.TemperatureInCount;

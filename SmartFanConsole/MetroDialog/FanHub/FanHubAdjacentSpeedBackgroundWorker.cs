@@ -91,8 +91,8 @@ namespace SmartFanConsole.MetroDialog.FanHub
             // The device info identifies which stored profile and speed files belong to this hub,
             // so all five fields must match what the calibration worker used when it wrote them.
             targetFanControlHubInfo.SequenceID = this.DeviceSequenceID;
-            targetFanControlHubInfo.VendorID = (uint)this.m_fanControlHubManager.Vendor;
-            targetFanControlHubInfo.ProductID = (uint)this.m_fanControlHubManager.ProductID;
+            targetFanControlHubInfo.VendorID = this.m_fanControlHubManager.Vendor;
+            targetFanControlHubInfo.ProductID = this.m_fanControlHubManager.ProductID;
             targetFanControlHubInfo.FanControlCount = (uint)this.m_fanControlHubManager.FanControlCount;
             targetFanControlHubInfo.TemperatureInCount = (uint)this.m_fanControlHubManager.TemperatureInCount;
             if (!RetrieveProfileGroupSelection(targetFanControlHubInfo, out readSelectedProfileGroup))

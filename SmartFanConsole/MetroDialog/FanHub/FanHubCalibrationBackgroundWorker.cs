@@ -98,8 +98,8 @@ namespace SmartFanConsole.MetroDialog.FanHub
             //Retrieve current profile group selection index
             targetFanControlHubInfo = new FanHubDeviceInfo();
             targetFanControlHubInfo.SequenceID = this.DeviceSequenceID;
-            targetFanControlHubInfo.VendorID = (uint)this.m_fanControlHubManager.Vendor;
-            targetFanControlHubInfo.ProductID = (uint)this.m_fanControlHubManager.ProductID;
+            targetFanControlHubInfo.VendorID = this.m_fanControlHubManager.Vendor;
+            targetFanControlHubInfo.ProductID = this.m_fanControlHubManager.ProductID;
             targetFanControlHubInfo.FanControlCount = (uint)this.m_fanControlHubManager.FanControlCount;
             targetFanControlHubInfo.TemperatureInCount = (uint)this.m_fanControlHubManager.TemperatureInCount;
             if (!RetrieveProfileGroupSelection(targetFanControlHubInfo, out readSelectedProfileGroup))

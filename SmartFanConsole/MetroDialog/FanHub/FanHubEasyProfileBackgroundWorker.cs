@@ -64,8 +64,8 @@ namespace SmartFanConsole.MetroDialog.FanHub
 
             targetDeviceInfo = new FanHubDeviceInfo();
             targetDeviceInfo.SequenceID                 = this.DeviceSequenceID;
-            targetDeviceInfo.VendorID                   = (uint)m_fanControlHubManager.Vendor;
-            targetDeviceInfo.ProductID                  = (uint)m_fanControlHubManager.ProductID;
+            targetDeviceInfo.VendorID                   = m_fanControlHubManager.Vendor;
+            targetDeviceInfo.ProductID                  = m_fanControlHubManager.ProductID;
             targetDeviceInfo.FanControlCount            = (uint)m_fanControlHubManager.FanControlCount;
             targetDeviceInfo.TemperatureInCount         = (uint)m_fanControlHubManager.TemperatureInCount;
 

@@ -226,8 +226,8 @@ namespace SmartFanConsole.MetroDialog.FanHub
 
             pTargetDeviceInfo = new FanHubDeviceInfo();
             pTargetDeviceInfo.SequenceID = DeviceSequenceID;
-            pTargetDeviceInfo.VendorID = (uint)m_fanControlHubManager.Vendor;
-            pTargetDeviceInfo.ProductID = (uint)m_fanControlHubManager.ProductID;
+            pTargetDeviceInfo.VendorID = m_fanControlHubManager.Vendor;
+            pTargetDeviceInfo.ProductID = m_fanControlHubManager.ProductID;
             pTargetDeviceInfo.FanControlCount = (uint)m_fanControlHubManager.FanControlCount;
             pTargetDeviceInfo.TemperatureInCount = (uint)m_fanControlHubManager.TemperatureInCount;
 
@@ -260,7 +260,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
 
                 pFanCurveModulator.GetRPMFixedModeProfile(Convert.ToInt32(pFanPWM), out pExtraConfig);
 
-                pTargetConfig = (SmartFanControlConfig)pOriginFanCurveConfig.FixedModeConfig;
+                pTargetConfig = pOriginFanCurveConfig.FixedModeConfig;
 
 
                 // A failed copy stops before the write, so no stale fixed-mode values are stored.

@@ -75,7 +75,7 @@ namespace SmartFanSensord.Management.FanHub
                 {
                     FanHubDeviceInfo sourceFanHubDeviceInfo = null;
                     FanHubProfileRegisterCurrent wCurrentFanHubProfileReader = null;
-                    FanHubDeviceInfoConverter.To((uint)i, (uint)m_fanControlHubDevices[i].Vendor, (uint)m_fanControlHubDevices[i].ProductID, (uint)m_fanControlHubDevices[i].FanControlCount, (uint)m_fanControlHubDevices[i].TemperatureInCount, ref sourceFanHubDeviceInfo);
+                    FanHubDeviceInfoConverter.To((uint)i, m_fanControlHubDevices[i].Vendor, m_fanControlHubDevices[i].ProductID, (uint)m_fanControlHubDevices[i].FanControlCount, (uint)m_fanControlHubDevices[i].TemperatureInCount, ref sourceFanHubDeviceInfo);
                     if (sourceFanHubDeviceInfo == null)
                     {
                         continue;
@@ -252,7 +252,7 @@ namespace SmartFanSensord.Management.FanHub
                     continue;
                 }
 
-                FanHubDeviceInfoConverter.To((uint)i, (uint)m_fanControlHubDevices[i].Vendor, (uint)m_fanControlHubDevices[i].ProductID, (uint)m_fanControlHubDevices[i].FanControlCount, (uint)m_fanControlHubDevices[i].TemperatureInCount, ref sourceFanHubDeviceInfo);
+                FanHubDeviceInfoConverter.To((uint)i, m_fanControlHubDevices[i].Vendor, m_fanControlHubDevices[i].ProductID, (uint)m_fanControlHubDevices[i].FanControlCount, (uint)m_fanControlHubDevices[i].TemperatureInCount, ref sourceFanHubDeviceInfo);
                 if (sourceFanHubDeviceInfo == null)
                 {
                     continue;
@@ -337,7 +337,7 @@ namespace SmartFanSensord.Management.FanHub
                     continue;
                 }
 
-                FanHubDeviceInfoConverter.To((uint)i, (uint)m_fanControlHubDevices[i].Vendor, (uint)m_fanControlHubDevices[i].ProductID, (uint)m_fanControlHubDevices[i].FanControlCount, (uint)m_fanControlHubDevices[i].TemperatureInCount, ref sourceFanHubDeviceInfo);
+                FanHubDeviceInfoConverter.To((uint)i, m_fanControlHubDevices[i].Vendor, m_fanControlHubDevices[i].ProductID, (uint)m_fanControlHubDevices[i].FanControlCount, (uint)m_fanControlHubDevices[i].TemperatureInCount, ref sourceFanHubDeviceInfo);
                 if (sourceFanHubDeviceInfo == null)
                 {
                     continue;
@@ -607,7 +607,7 @@ namespace SmartFanSensord.Management.FanHub
                     continue;
                 }
 
-                FanHubDeviceInfoConverter.To((uint)i, (uint)m_fanControlHubDevices[i].Vendor, (uint)m_fanControlHubDevices[i].ProductID, (uint)m_fanControlHubDevices[i].FanControlCount, (uint)m_fanControlHubDevices[i].TemperatureInCount, ref sourceFanHubDeviceInfo);
+                FanHubDeviceInfoConverter.To((uint)i, m_fanControlHubDevices[i].Vendor, m_fanControlHubDevices[i].ProductID, (uint)m_fanControlHubDevices[i].FanControlCount, (uint)m_fanControlHubDevices[i].TemperatureInCount, ref sourceFanHubDeviceInfo);
                 if (sourceFanHubDeviceInfo == null)
                 {
                     continue;
@@ -762,7 +762,7 @@ namespace SmartFanSensord.Management.FanHub
                 FanHubProfileRegisterCurrent wCurrentFanHubProfileReader = null;
                 ret = false;
 
-                FanHubDeviceInfoConverter.To((uint)i, (uint)m_fanControlHubDevices[i].Vendor, (uint)m_fanControlHubDevices[i].ProductID, (uint)m_fanControlHubDevices[i].FanControlCount, (uint)m_fanControlHubDevices[i].TemperatureInCount, ref sourceFanHubDeviceInfo);
+                FanHubDeviceInfoConverter.To((uint)i, m_fanControlHubDevices[i].Vendor, m_fanControlHubDevices[i].ProductID, (uint)m_fanControlHubDevices[i].FanControlCount, (uint)m_fanControlHubDevices[i].TemperatureInCount, ref sourceFanHubDeviceInfo);
                 if (sourceFanHubDeviceInfo == null)
                 {
                     continue;
@@ -822,7 +822,7 @@ namespace SmartFanSensord.Management.FanHub
                     FanHubProfileGroupSelectionRegister wFanHubProfileGroupSelectionRegister = null;
                     uint wGroupIndex = 0;
 
-                    FanHubDeviceInfoConverter.To((uint)i, (uint)fanHubs[i].Vendor, (uint)fanHubs[i].ProductID, (uint)fanHubs[i].FanControlCount, (uint)fanHubs[i].TemperatureInCount, ref sourceFanHubDeviceInfo);
+                    FanHubDeviceInfoConverter.To((uint)i, fanHubs[i].Vendor, fanHubs[i].ProductID, (uint)fanHubs[i].FanControlCount, (uint)fanHubs[i].TemperatureInCount, ref sourceFanHubDeviceInfo);
                     if (sourceFanHubDeviceInfo == null)
                     {
                         continue;
