@@ -1393,9 +1393,6 @@ namespace SmartFanConsole
 
             AppProcess processRunner = null;
 
-            String strFileName = String.Empty;
-            String strArgs = String.Empty;
-
             String strPathFile = Path.Combine(WorkingDirectory.GetCurrentDirectory(), "SmartFanSensord.exe");
 
 
@@ -1452,7 +1449,7 @@ namespace SmartFanConsole
                 AnimateHide = false
 
             };
-            MessageDialogResult result = await DialogManager.ShowMessageAsync(this, "", strMessage, MessageDialogStyle.Affirmative, mySettings);
+            await DialogManager.ShowMessageAsync(this, "", strMessage, MessageDialogStyle.Affirmative, mySettings);
             // Closing follows the user's confirmation, so the application does not stay open
             // without a device.
             Close();

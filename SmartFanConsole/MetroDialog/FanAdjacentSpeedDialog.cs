@@ -143,8 +143,7 @@ namespace SmartFanConsole.MetroDialog
 
 		private void FanAdjacentSpeedDialog_Loaded(object sender, RoutedEventArgs e)
 		{
-			ProductDeviceTypes deviceType = this.DeviceType;
-			if (deviceType == ProductDeviceTypes.FanHub)
+			if (this.DeviceType == ProductDeviceTypes.FanHub)
 			{
 				// The null worker check stops a second run if Loaded fires again, for example when
 				// the dialog is re-shown; a null hub manager starts nothing and raises no

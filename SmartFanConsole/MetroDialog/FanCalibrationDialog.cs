@@ -138,8 +138,7 @@ namespace SmartFanConsole.MetroDialog
 
 		private void FanCalibrationDialog_Loaded(object sender, RoutedEventArgs e)
 		{
-			ProductDeviceTypes deviceType = this.DeviceType;
-			if (deviceType == ProductDeviceTypes.FanHub)
+			if (this.DeviceType == ProductDeviceTypes.FanHub)
 			{
 				// A second Loaded while the worker is running does not start another calibration;
 				// a null hub manager starts nothing and never raises completion.

@@ -132,8 +132,7 @@ namespace SmartFanConsole.MetroDialog
 
 		private void FanCalibrationSetupDialog_Loaded(object sender, RoutedEventArgs e)
 		{
-			ProductDeviceTypes deviceType = this.DeviceType;
-			if (deviceType == ProductDeviceTypes.FanHub)
+			if (this.DeviceType == ProductDeviceTypes.FanHub)
 			{
 				if (this.m_fanControlHubManager != null && this.m_backgroundWorker == null)
 				{
@@ -174,8 +173,7 @@ namespace SmartFanConsole.MetroDialog
 			// Disabled before the profile step because CancelWork only targets the calibration
 			// worker and could no longer stop anything.
 			this.cancelButton.IsEnabled = false;
-			ProductDeviceTypes deviceType = this.DeviceType;
-			if (deviceType == ProductDeviceTypes.FanHub)
+			if (this.DeviceType == ProductDeviceTypes.FanHub)
 			{
 				if (this.m_fanControlHubManager != null)
 				{

@@ -15,7 +15,6 @@ namespace SmartFanConsole.Utilities
         {
             SmartFanControlConfig extremeZeroProfile = null;
             SmartFanMultiCurveConfigProfileModulator modulator = new SmartFanMultiCurveConfigProfileModulator();
-            extremeZeroProfile = new SmartFanControlConfig();
 
             // The profile the modulator gives depends on whether this is the processor fan. A
             // source equal to it is drawn as a flat full-speed curve, not as its stored values.
@@ -103,7 +102,6 @@ namespace SmartFanConsole.Utilities
                     double fDeltaPWM = 0;
                     double fPrevPWM = 0;
                     double fDeltaTemperature = 0;
-                    fDeltaSlope = 0;
                     fDeltaPWM = SmartFanDutyCycleConverter.ToPwm(0xFF, Convert.ToSingle(tempDataBase2.Y));
                     fPrevPWM = SmartFanDutyCycleConverter.ToPwm(0xFF, Convert.ToSingle(tempDataBase1.Y));
                     // The main slope runs from point 2 to point 3, in PWM per °C. For example, 30
@@ -132,7 +130,6 @@ namespace SmartFanConsole.Utilities
                 double fDeltaPWM2 = 0;
                 double fPrevPWM2 = 0;
                 double fDeltaTemperature2 = 0;
-                fDeltaSlope2 = 0;
                 fDeltaPWM2 = SmartFanDutyCycleConverter.ToPwm(0xFF, Convert.ToSingle(tempExtraVectorConfigBase.Y));
                 fPrevPWM2 = SmartFanDutyCycleConverter.ToPwm(0xFF, Convert.ToSingle(tempDataBase.Y));
 

@@ -420,7 +420,6 @@ namespace SmartFanConsole.Features.FanHub
             bool bSuccess = false;
             uint currentGroupIndex = 0;
             int currentFanControlIndex = 0;
-            int currentTemperatureInputIndex = 0;
             SmartFanMultiCurveConfig currentSmartFanMultiCurveConfig = null;
             bool bCurrentGroupIndexChanged = false;
 
@@ -439,11 +438,9 @@ namespace SmartFanConsole.Features.FanHub
                     return bSuccess;
                 }
 
-                currentTemperatureInputIndex = currentSmartFanMultiCurveConfig.TemperatureInputSelection;
-
                 // The temperature input is set before the curves are drawn, so the chart reflects
                 // the profile's input.
-                this.ucSmartFanProductViewAdvancedPanel.TemperatureInputIndex = currentTemperatureInputIndex;
+                this.ucSmartFanProductViewAdvancedPanel.TemperatureInputIndex = currentSmartFanMultiCurveConfig.TemperatureInputSelection;
 
                 SetupLineChart4SmartMode(currentFanControlIndex, currentSmartFanMultiCurveConfig.SmartModeConfig);
 

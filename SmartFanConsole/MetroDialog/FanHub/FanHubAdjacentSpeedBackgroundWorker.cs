@@ -388,10 +388,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
             SmartFanControlConfig defaultRPMFixedModeProfile = null;
             SmartFanControlConfig rpmFixedModeProfile = null;
 
-            float dutyCyclePercetage = 0f;
             float pwmValue = 0f;
-            dutyCyclePercetage = 0f;
-            pwmValue = 0f;
             try
             {
                 pFanConfigOut =
@@ -408,10 +405,9 @@ namespace SmartFanConsole.MetroDialog.FanHub
                 fanMultiCurveProfile.Mode = FanConfigMode.FixedMode;
 
                 // Convert the duty cycle percentage to a PWM value between 0 and 255
-                dutyCyclePercetage = upperPwmPercetage;
                 // Scales the 0–100 percent duty cycle onto the 0–255 PWM range before building the
                 // fixed-mode template.
-                pwmValue = SmartFanDutyCycleConverter.ToPwm(255f, dutyCyclePercetage);
+                pwmValue = SmartFanDutyCycleConverter.ToPwm(255f, upperPwmPercetage);
                 SmartFanMultiCurveConfigProfileModulator profileModulator = new SmartFanMultiCurveConfigProfileModulator();
                 profileModulator.GetRPMFixedModeProfile(Convert.ToInt32(pwmValue), out defaultRPMFixedModeProfile);
 

@@ -232,10 +232,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
             SmartFanControlConfig rpmFixedModeProfile = null;
 
             SmartFanControlConfig _tmpRpmFixedModeConfig = null;
-            float _tmpValue;
 
-            _tmpValue = 0;
-            _tmpValue = 0;
             try
             {
                 _fanHubProfileRegister = new FanHubProfileRegisterCurrent(FanHubDeviceInfoConverter.ProductName, FanHubDeviceInfoConverter.DeviceName, sourceDeviceInfo, sourceProfileGroupIndex);
@@ -245,8 +242,7 @@ namespace SmartFanConsole.MetroDialog.FanHub
 
                 tmpMultiCurveConfig.Mode = Norrano.EnvironmentControl.Common.CoolingDevice.Fan.FanConfigMode.FixedMode;
 
-                _tmpValue = upperPwmPercetage;
-                float _tmpFixedPwmLevel = SmartFanDutyCycleConverter.ToPwm((int)FanHubSpecification.Attributes.PwmResolution - 1, _tmpValue);
+                float _tmpFixedPwmLevel = SmartFanDutyCycleConverter.ToPwm((int)FanHubSpecification.Attributes.PwmResolution - 1, upperPwmPercetage);
 
                 SmartFanMultiCurveConfigProfileModulator _modulator = new SmartFanMultiCurveConfigProfileModulator();
                 _modulator.GetRPMFixedModeProfile(Convert.ToInt32( _tmpFixedPwmLevel ), out rpmFixedModeProfile);

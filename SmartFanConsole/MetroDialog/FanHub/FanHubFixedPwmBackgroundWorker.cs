@@ -210,7 +210,6 @@ namespace SmartFanConsole.MetroDialog.FanHub
             SmartFanControlConfig pExtraConfig = null;
             SmartFanControlConfig pTargetConfig = null;
             float pFanPWM = 0;
-            float upperPwmValue = 0;
 
             // Default temperature selection, kept when the profile cannot be read.
             pNewTemperatureInSelection = 64;
@@ -248,12 +247,9 @@ namespace SmartFanConsole.MetroDialog.FanHub
                 pOriginFanCurveConfig.Mode = FanConfigMode.FixedMode; // Set Fan Control Mode : FixedMode
                 pNewTemperatureInSelection = pOriginFanCurveConfig.TemperatureInputSelection;
 
-                upperPwmValue = upperPwmPercetage;
-
-
                 // Turns the percentage into a PWM value on the 0-255 scale; 50 percent would come
                 // out near 127.5 before it is rounded to an integer.
-                pFanPWM = SmartFanDutyCycleConverter.ToPwm(255f, upperPwmValue);
+                pFanPWM = SmartFanDutyCycleConverter.ToPwm(255f, upperPwmPercetage);
 
                 // Read Mode FanPWM 
                 SmartFanMultiCurveConfigProfileModulator pFanCurveModulator = new SmartFanMultiCurveConfigProfileModulator();

@@ -960,8 +960,6 @@ namespace SmartFanSensord.Management.FanHub
 
         private void RetrieveTemperatureInSelectionFromProfile(List<SmartFanMultiCurveConfig> sourceSmartFanMultiCurveConfigs, ref List<int> destinationTemperatureInSelections)
         {
-            int size = 0;
-
             if (destinationTemperatureInSelections == null)
             {
                 return ;
@@ -970,7 +968,6 @@ namespace SmartFanSensord.Management.FanHub
             {
                 destinationTemperatureInSelections.Clear();
             }
-            size = sourceSmartFanMultiCurveConfigs.Count;
         }
 
         /// <summary>
