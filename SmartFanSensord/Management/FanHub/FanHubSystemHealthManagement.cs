@@ -4,6 +4,7 @@ using Norrano.EnvironmentControl.Common.HardwareMonitor;
 using Norrano.FanHub.Configuration;
 using Norrano.FanHub.Devices;
 using Norrano.FanHub.HumanInterfaceDevices;
+using Norrano.HardwareMonitor.Hardware;
 using SmartFanSensord.Utilities;
 using System;
 using System.Collections.Generic;
@@ -484,7 +485,7 @@ namespace SmartFanSensord.Management.FanHub
             EndHardwareMonitorRequest(this, pArgs);
             // The handler can set ReturnUseFlag to keep monitoring active. A nonzero flag sets the
             // status back to true after the end request.
-            HardwareMonitorRequestStatus = pArgs.ReturnUseFlag != 0;
+            HardwareMonitorRequestStatus = pArgs.ReturnUseFlag != HardwareMonitorUseFlags.None;
         }
 
         /// <summary>
